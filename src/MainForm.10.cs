@@ -6,16 +6,9 @@ using Microsoft.Win32;
 using System.IO.Compression;
 using System.Xml.Schema;
 
-using CyleNia.EldeLioData.SchemaHelper;
 using CyleNia.ServerConnection;
-using CyleNia.Popups;
 using CyleNia.EldeLioGUI;
 using CyleNia.EldeLioGUI.LimitAlerts;
-using CyleNia.StateLists;
-using CyleNia.EldeLioData.TradeLog;
-using CyleNia.MiscSupport;
-using CyleNia.MiscSupport.Validation;
-using CyleNia.JsonSupport.Validation;
 using CyleNia.XML;
 using CyleNia.Extensions;
 using CyleNia.EldeLioData.Interfaces;

@@ -280,7 +280,7 @@ namespace EldeLio
       newGPTHelpStripMenuItem.Image = new Icon(Resources.ai_assistant, 16, 16).ToBitmap();
 
       // Top-bar "Alerts (AI *)" item: icon drawn beside the item's text.
-      alertsAiMenuItem.Image = AiAssistantIcon.CreateBesideText(alertsAiMenuItem.Font, menuStrip1.DeviceDpi, alertsAiMenuItem.ForeColor);
+      alertsAiMenuItem.Image = AiAssistantIcon.CreateBesideText(alertsAiMenuItem.Font, (int)menuStrip1.CreateGraphics().DpiX, alertsAiMenuItem.ForeColor);
       // The icon is already drawn for the menu strip's DPI and font, so scaling is turned off to
       // keep it from being resized a second time.
       alertsAiMenuItem.ImageScaling = ToolStripItemImageScaling.None;

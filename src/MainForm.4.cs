@@ -11,7 +11,6 @@ using System.Windows.Forms;
 using System.Xml;
 using CyleNia;
 using CyleNia.Extensions;
-using CyleNia.NumberUtils;
 using CyleNia.EldeLioData;
 using CyleNia.EldeLioData.Configuration;
 using CyleNia.EldeLioData.Interfaces;

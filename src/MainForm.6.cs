@@ -9,29 +9,16 @@ using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using System.Xml;
-using EldeLio.com.cylenia;
-using CyleNia.ChartIt;
-using CyleNia.Enums;
 using CyleNia.Extensions;
-using CyleNia.Helpers;
-using CyleNia.IBAPI;
 using CyleNia.Logging;
-using CyleNia.MiscSupport;
 using CyleNia.ServerConnection;
 using CyleNia.EldeLioData;
 using CyleNia.EldeLioData.Interfaces;
 using CyleNia.EldeLioGUI;
 using CyleNia.EldeLioGUI.AIAssistant;
-using CyleNia.EldeLioGUI.AIAssistant.Phase4;
-using CyleNia.EldeLioGUI.CacheAsset;
-using CyleNia.EldeLioGUI.Components.UserSentText;
-using CyleNia.EldeLioGUI.GridPanel;
 using CyleNia.EldeLioGUI.Interfaces;
-using CyleNia.EldeLioGUI.Model.Chart;
-using CyleNia.EldeLioGUI.Screensaver;
 using CyleNia.EldeLioGUI.UserNotifications;
 using CyleNia.XML;
-using CyleNia.XML.Attributes;
 
 namespace EldeLio
 {

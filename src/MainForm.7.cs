@@ -11,34 +11,13 @@ using System.Xml;
 using CefSharp;
 using CefSharp.WinForms;
 using Microsoft.VisualBasic;
-using EldeLio.Services;
-using CyleNia.Broker;
-using CyleNia.ChartTypes;
 using CyleNia.Extensions;
-using CyleNia.MiscSupport;
-using CyleNia.MultipleMonitors;
-using CyleNia.Repository;
-using CyleNia.SecureWinForm;
 using CyleNia.EldeLioData;
-using CyleNia.EldeLioData.API;
-using CyleNia.EldeLioData.AutoTrade;
-using CyleNia.EldeLioData.AutoTrade.ContextMenu;
 using CyleNia.EldeLioData.Interfaces;
 using CyleNia.EldeLioGUI;
 using CyleNia.EldeLioGUI.Support;
 using CyleNia.EldeLioGUI.Surfer;
-using CyleNia.Utilities;
-using CyleNia.WebApi;
 using CyleNia.XML;
-using CyleNia.EldeLioData.OpenAi;
-using CyleNia.EldeLioExtensions.IbkrBrokerTab;
-using CyleNia.EldeLioExtensions.NetworkHealthTest;
-using CyleNia.EldeLioExtensions.OpenAI;
-using CyleNia.EldeLioExtensions.QrBrokerIntegration;
-using CyleNia.EldeLioExtensions.SchwabPaperStreaming;
-using CyleNia.EldeLioExtensions.SchwabPaperStreaming.Interfaces;
-using CyleNia.EldeLioExtensions.Tasty;
-using CyleNia.EldeLioGUI.Sentiment;
 
 namespace EldeLio
 {
