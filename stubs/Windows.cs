@@ -10,51 +10,6 @@ using CyleNia.EldeLioData.Interfaces;
 
 namespace CyleNia.EldeLioGUI
 {
-    // The one shared base of every window stand-in: it shows what it was given.
-    public class StandInWindow : Form, ISaveLayout
-    {
-        public StandInWindow(string kind, string content)
-        {
-            Text = kind;
-            Box = new TextBox { Multiline = true, ReadOnly = true, Dock = DockStyle.Fill, ScrollBars = ScrollBars.Both, Text = content ?? "" };
-            Controls.Add(Box);
-        }
-
-        public TextBox Box { get; }
-        public bool Pinned { get; set; }
-
-        public string Config
-        {
-            get { return Box.Text; }
-            set { Box.Text = value ?? ""; }
-        }
-
-        // Adds OK (and Cancel) at the bottom; returns the OK button.
-        public Button AddButtons(bool withCancel)
-        {
-            FlowLayoutPanel bar = new FlowLayoutPanel { Dock = DockStyle.Bottom, Height = 32, FlowDirection = FlowDirection.RightToLeft };
-            Button ok = new Button { Text = "OK", DialogResult = DialogResult.OK };
-            ok.Click += (s, e) => { if (!Modal) Close(); };
-            bar.Controls.Add(ok);
-            AcceptButton = ok;
-            if (withCancel)
-            {
-                Button cancel = new Button { Text = "Cancel", DialogResult = DialogResult.Cancel };
-                bar.Controls.Add(cancel);
-                CancelButton = cancel;
-            }
-            Controls.Add(bar);
-            return ok;
-        }
-
-        // Registers a layout rule that recreates a window from a WINDOW node's CONFIG attribute.
-        protected static void Register(string formType, Func<string, Form> make)
-        {
-            LayoutManager.Instance().AddRestoreRule(formType, (node, ignorePosition, cascade, dockPanelMode, name, title, id) =>
-                make((node as XmlElement)?.GetAttribute("CONFIG") ?? "").Show());
-        }
-    }
-
     public class WindowIconCache
     {
         public Image MenuImage { get; set; } = new Bitmap(16, 16);
@@ -449,71 +404,6 @@ namespace CyleNia.EldeLioGUI
             Controls.Add(sim);
             Controls.Add(live);
             Size = new Size(100, 22);
-        }
-    }
-}
-
-namespace CyleNia.EldeLioGUI.LimitAlerts
-{
-    public class LimitAlertsForm : StandInWindow
-    {
-        public static bool inDemoMode;
-        public static WindowIconCache WindowIconCache { get; } = new WindowIconCache();
-
-        public LimitAlertsForm(IConnectionMaster connectionMaster) : base("Limit Alerts", "")
-        {
-        }
-
-        public static void RegisterLayout()
-        {
-            Register("LIMIT_ALERTS", config => new LimitAlertsForm(MainDockForm.ConnectionMaster));
-        }
-
-        public void AttachLimitAlertsManagerListening()
-        {
-            LimitAlertsManager manager = GuiEnvironment.LimitAlertsMessageManager;
-            if (manager == null)
-                return;
-            manager.MessageReceived -= OnMessage;
-            manager.MessageReceived += OnMessage;
-        }
-
-        private void OnMessage(string type, XmlNode message)
-        {
-            if (!IsDisposed && IsHandleCreated)
-                BeginInvoke((Action)(() => Box.AppendText(type + ": " + message?.OuterXml + Environment.NewLine)));
-        }
-    }
-
-    public class LimitAlertsGrid
-    {
-        // The grid is part of its LimitAlertsForm, which registers the rule.
-        public static void RegisterLayout()
-        {
-        }
-    }
-
-    public class LimitAlertsManager
-    {
-        private readonly IConnectionMaster _connectionMaster;
-
-        public LimitAlertsManager(IConnectionMaster connectionMaster)
-        {
-            _connectionMaster = connectionMaster;
-        }
-
-        public event Action<string, XmlNode> MessageReceived;
-
-        public bool IsListening { get; private set; }
-
-        public void StartListening()
-        {
-            IsListening = true;
-        }
-
-        public void HandleMessage(string type, XmlNode message)
-        {
-            MessageReceived?.Invoke(type, message);
         }
     }
 }
