@@ -106,6 +106,27 @@ namespace EldeLio.Tests
             return mainForm;
         }
 
+        /// <summary>
+        /// Answers modal dialogs (message boxes, the login window, prompts) as a user would: every 100 ms each
+        /// open modal form is handed to answer, which may fill it in and close it. Returns the timer; dispose it to stop.
+        /// </summary>
+        public static System.Windows.Forms.Timer AnswerDialogs(Action<Form> answer)
+        {
+            var timer = new System.Windows.Forms.Timer { Interval = 100 };
+            timer.Tick += (sender, e) =>
+            {
+                foreach (Form form in new System.Collections.ArrayList(Application.OpenForms))
+                {
+                    if (form.Modal && form.Visible)
+                    {
+                        answer(form);
+                    }
+                }
+            };
+            timer.Start();
+            return timer;
+        }
+
         public static bool PumpUntil(Func<bool> condition, int milliseconds = 15000)
         {
             var end = DateTime.Now.AddMilliseconds(milliseconds);
