@@ -260,8 +260,9 @@ namespace CyleNia.EldeLioData
 
     /// <summary>
     /// Logs in on every (re)connect once Username is set (changing the credentials logs in again) and
-    /// reports the account status and user notifications the service sends. Events come on the connection
-    /// thread.
+    /// reports the account status and user notifications the service sends. The answer to new credentials
+    /// is always reported; a re-login after a reconnect, and a push, only when the status changed. Events
+    /// come on the connection thread.
     /// </summary>
     public class LoginManager
     {
@@ -271,6 +272,8 @@ namespace CyleNia.EldeLioData
         private string _username;
         private string _password;
         private int _loginNumber;
+        private bool _reportNext;
+        private AccountStatus? _reported;
 
         internal LoginManager(ConnectionBase connection, ISendManager sendManager)
         {
@@ -290,8 +293,11 @@ namespace CyleNia.EldeLioData
         public string Username
         {
             get { return _username; }
-            set { _username = value; LoginSoon(); }
+            set { _username = value; IsDemo = DemoLogin.Equals(value, StringComparison.OrdinalIgnoreCase); LoginSoon(); }
         }
+
+        /// <summary>The service's free demo login; IsDemo follows it until the service answers.</summary>
+        private const string DemoLogin = "DEMO";
 
         public string Password
         {
@@ -310,9 +316,12 @@ namespace CyleNia.EldeLioData
             _connection.Reconnect();
         }
 
-        // Username and Password are set one after the other: one login for both.
+        // Username and Password are set one after the other: one login for both, and no answer to an
+        // older login counts.
         private void LoginSoon()
         {
+            Interlocked.Increment(ref _loginNumber);
+            _reportNext = true;
             if (_connection.IsConnected)
             {
                 _loginTimer.Change(50, Timeout.Infinite);
@@ -333,7 +342,7 @@ namespace CyleNia.EldeLioData
                 // Only the answer to the latest login counts.
                 if (body != null && number == Volatile.Read(ref _loginNumber))
                 {
-                    ReportAccountStatus(Encoding.UTF8.GetString(body));
+                    ReportAccountStatus(Encoding.UTF8.GetString(body), true);
                 }
             });
         }
@@ -342,7 +351,7 @@ namespace CyleNia.EldeLioData
         {
             if (type == "account_status")
             {
-                ReportAccountStatus(xml);
+                ReportAccountStatus(xml, false);
             }
             else if (type == "user_notifications")
             {
@@ -357,7 +366,7 @@ namespace CyleNia.EldeLioData
             }
         }
 
-        private void ReportAccountStatus(string xml)
+        private void ReportAccountStatus(string xml, bool loginAnswer)
         {
             XmlElement root = Parse(xml);
             AccountStatus status;
@@ -375,7 +384,12 @@ namespace CyleNia.EldeLioData
             };
             IsDemo = root.GetAttribute("IS_DEMO") == "1";
             AccountStatus = status;
-            AccountStatusUpdate?.Invoke(this, args);
+            if ((loginAnswer && _reportNext) || status != _reported)
+            {
+                _reportNext &= !loginAnswer;
+                _reported = status;
+                AccountStatusUpdate?.Invoke(this, args);
+            }
         }
 
         private static XmlElement Parse(string xml)

@@ -47,7 +47,8 @@ namespace CyleNia.EldeLioGUI
             FormBorderStyle = FormBorderStyle.FixedDialog;
             MaximizeBox = false;
             MinimizeBox = false;
-            StartPosition = FormStartPosition.CenterParent;
+            // At start the main window is not shown yet: centring on it would put the window off screen.
+            StartPosition = FormStartPosition.CenterScreen;
             ClientSize = new Size(300, 170);
 
             var layout = new TableLayoutPanel { Dock = DockStyle.Fill, ColumnCount = 2, Padding = new Padding(8) };

@@ -35,6 +35,7 @@ namespace CyleNia.EldeLioGUI
 
         public void MakeHardReset()
         {
+            _connectionMaster?.LoginManager.HardReset();
         }
 
         public void SetCurrentAccountStatusIsGood(bool good)

@@ -62,6 +62,7 @@ namespace EldeLio.Tests
             {
                 // Inside a message loop, as under Program.Main's Application.Run.
                 var context = new ApplicationContext();
+                Form quit = null;
                 EventHandler idle = null;
                 idle = (sender, e) =>
                 {
@@ -80,11 +81,17 @@ namespace EldeLio.Tests
                         {
                             form.Dispose();
                         }
+                        // Mono posts the quit to the context's main form, else to a window of the process's
+                        // first UI thread: a later thread's loop would never end. A hidden form of this thread takes it.
+                        quit = new Form();
+                        context.MainForm = quit;
+                        quit.Handle.ToString();
                         context.ExitThread();
                     }
                 };
                 Application.Idle += idle;
                 Application.Run(context);
+                quit?.Dispose();
             });
             thread.SetApartmentState(ApartmentState.STA);
             thread.Start();

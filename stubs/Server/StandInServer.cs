@@ -55,6 +55,12 @@ namespace StandInServer
         public int TcpPort { get; private set; }
         public int HttpPort { get; private set; }
 
+        /// <summary>TCP connections accepted so far.</summary>
+        public int Connections { get; private set; }
+
+        /// <summary>Raised with each request's command and subcommand (null when none) as it arrives.</summary>
+        public event Action<string, string> Received;
+
         /// <summary>
         /// A port of 0 takes the one in settings.xml; a negative port (or 0 / none in settings.xml) takes a free port.
         /// </summary>
@@ -122,6 +128,14 @@ namespace StandInServer
             }
         }
 
+        public void MarkUnpaid(string user)
+        {
+            lock (_paid)
+            {
+                _paid.Remove(user);
+            }
+        }
+
         public void SendLimitAlert(string user, string type, string innerXml)
         {
             var alert = Element("LIMIT_ALERT", "TYPE", type);
@@ -165,6 +179,7 @@ namespace StandInServer
                 lock (_sessions)
                 {
                     _sessions.Add(session);
+                    Connections++;
                 }
                 StartThread(() => Serve(session));
             }
@@ -198,6 +213,7 @@ namespace StandInServer
         private void Handle(Session session, long id, Dictionary<string, byte[]> pairs)
         {
             var command = Wire.Text(pairs, "command");
+            Received?.Invoke(command, Wire.Text(pairs, "subcommand"));
             if (command == "ping")
             {
                 Reply(session, id, Utf("pong"));
@@ -238,10 +254,10 @@ namespace StandInServer
                 Console.Error.WriteLine("request " + command + " failed: " + e.Message);
                 body = null;
             }
+            session.Listening |= command == "limit_alerts_listen" && body != null;
             Reply(session, id, body);
             if (command == "limit_alerts_listen")
             {
-                session.Listening = true;
                 if (!session.StoredAlertsSent)
                 {
                     session.StoredAlertsSent = true;
