@@ -1,6 +1,7 @@
 // Stand-in for the maker's GUI library managers and helpers (CyleNia.EldeLioGUI): layout, config window, browser, extensions, cloud.
 using System;
 using System.Collections.Generic;
+using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -9,6 +10,8 @@ using System.Xml;
 using CefSharp.WinForms;
 using CyleNia.EldeLioData.Configuration;
 using CyleNia.EldeLioData.Interfaces;
+using CyleNia.ServerConnection;
+using CyleNia.XML;
 
 namespace CyleNia.EldeLioGUI
 {
@@ -38,7 +41,8 @@ namespace CyleNia.EldeLioGUI
         }
     }
 
-    // Edits the config string in a small modal form with OK and Cancel.
+    // Edits the config string in a modal form with OK and Cancel; the small and the traditional
+    // kinds differ only in the form's size.
     public class ConfigWindowWrapper
     {
         public static Func<ConfigurationType, IConnectionMaster, ConfigWindowWrapper> DefaultFactory = (type, cm) => new ConfigWindowWrapper(type, cm);
@@ -54,10 +58,11 @@ namespace CyleNia.EldeLioGUI
         public bool IsDefaultStrategy { get; set; }
         public bool Canceled { get; private set; } = true;
         public ConfigStrategy Strategy { get; private set; }
+        protected virtual Size FormSize => new Size(480, 320);
 
         public void ShowIt()
         {
-            using (StandInWindow form = new StandInWindow("Configure " + Type, InitialConfig))
+            using (StandInWindow form = new StandInWindow("Configure " + Type, InitialConfig) { Name = GetType().Name, Size = FormSize })
             {
                 form.Box.ReadOnly = false;
                 Button ok = form.AddButtons(true);
@@ -76,6 +81,8 @@ namespace CyleNia.EldeLioGUI
         public SmallConfigWindowWrapper(ConfigurationType type, IConnectionMaster connectionMaster) : base(type, connectionMaster)
         {
         }
+
+        protected override Size FormSize => new Size(360, 200);
     }
 
     public class TraditionalConfigWindowWrapper : ConfigWindowWrapper
@@ -85,6 +92,8 @@ namespace CyleNia.EldeLioGUI
         public TraditionalConfigWindowWrapper(ConfigurationType type, IConnectionMaster connectionMaster) : base(type, connectionMaster)
         {
         }
+
+        protected override Size FormSize => new Size(640, 480);
     }
 
     // The browser stand-in renders nothing, so there is no engine to start or stop.
@@ -117,9 +126,13 @@ namespace CyleNia.EldeLioGUI
     {
         private readonly Form _owner;
 
+        // The font saved in the user settings, if any, becomes the program's font.
         public FontManager(Form owner, float defaultSize)
         {
             _owner = owner;
+            Font saved = new ConfigSettings(GuiEnvironment.AppNameInternal).Fonts;
+            if (saved != null)
+                GuiEnvironment.FontSettings = saved;
         }
 
         public void selectTheFont()
@@ -131,11 +144,12 @@ namespace CyleNia.EldeLioGUI
 
     public class CollaborateForm
     {
-        // A collaborate link carries the config after its '?'; anything else gives "".
+        // A collaborate link (the CONFIG_PREFIX, e.g. ".../toplist?config=", then the config, URL-escaped)
+        // gives its config; a text without "config=" gives "".
         public static string FormatConfigString(string link)
         {
-            int question = (link ?? "").IndexOf('?');
-            return question < 0 ? "" : link.Substring(question + 1).Trim();
+            int at = (link ?? "").IndexOf("config=", StringComparison.OrdinalIgnoreCase);
+            return at < 0 ? "" : Uri.UnescapeDataString(link.Substring(at + 7)).Trim();
         }
     }
 
@@ -232,22 +246,37 @@ namespace CyleNia.EldeLioGUI
         }
     }
 
-    // The cloud exchanges come with the cloud work; until then these only stand in.
+    // Stores the current layout on the server (cloud_save) and shows the link it answers with.
     public class SaveToCloud
     {
         public static WindowIconCache WindowIconCache { get; } = new WindowIconCache();
 
         public static void DoIt(ISendManager sendManager, Form window, bool dockPanelMode)
         {
+            Form owner = GuiEnvironment.MAIN_FORM_OBJECT;
+            string layout = LayoutManager.Instance().SaveAll().OuterXml;
+            sendManager.SendMessage(TalkWithServer.CreateMessage("command", "cloud_save", "layout", layout), (body, id) =>
+            {
+                string link = XmlHelper.Property(XmlHelper.Node(XmlHelper.Get(body), 0), "LINK", "");
+                owner.BeginInvokeIfRequired(() => new OkForm("Save to Cloud", link != "" ? link : "Unable to save the layout to the cloud.").Show());
+            });
         }
     }
 
+    // Asks for a cloud link and restores the layout it names.
     public class LoadFromCloud
     {
         public static WindowIconCache WindowIconCache { get; } = new WindowIconCache();
 
         public static void DoIt(ISendManager sendManager, bool singleWindow, bool dockPanelMode)
         {
+            using (StandInWindow prompt = new StandInWindow("Load from Cloud: link", ""))
+            {
+                prompt.Box.ReadOnly = false;
+                prompt.AddButtons(true);
+                if (prompt.ShowDialog() == DialogResult.OK && ScrubCloudLink(prompt.Config) != "")
+                    new LoadFromCloudRequest(sendManager, "code=" + ScrubCloudLink(prompt.Config), GuiEnvironment.MAIN_FORM_OBJECT, "Unable to load this layout from the cloud.");
+            }
         }
 
         // "https://host/x?code=ABC&y=1", "code=ABC" and "ABC" all give "ABC".
@@ -262,17 +291,34 @@ namespace CyleNia.EldeLioGUI
         }
     }
 
+    // Imports a cloud layout (cloud_import) and restores it on the owner's thread; a failure is reported.
     public class LoadFromCloudRequest
     {
         public LoadFromCloudRequest(ISendManager sendManager, string code, Form owner, string errorMessage)
         {
+            sendManager.SendMessage(TalkWithServer.CreateMessage("command", "cloud_import", "code", LoadFromCloud.ScrubCloudLink(code)), (body, id) =>
+                owner.BeginInvokeIfRequired(() =>
+                {
+                    XmlNode holder = XmlHelper.Node(XmlHelper.Node(XmlHelper.Get(body), 0), "LAYOUT");
+                    XmlDocument layout = XmlHelper.Get(System.Text.Encoding.UTF8.GetBytes(XmlHelper.Text(holder)));
+                    if (layout == null)
+                    {
+                        new OkForm("Load from Cloud", errorMessage).ShowDialog(owner);
+                        return;
+                    }
+                    LayoutManager manager = LayoutManager.Instance();
+                    bool dockPanels = manager.ContainsDockPanelForm(layout.DocumentElement);
+                    if (dockPanels)
+                        manager.DockPanelFormFocused = null;
+                    manager.Restore(layout.DocumentElement, XmlHelper.Property(holder, "CLEAR_PREVIOUS", false), XmlHelper.Property(holder, "FILL_SCREEN", false), dockPanels, "", "", -100);
+                }));
         }
     }
 
-    // Compare-count settings: kept as the WINDOW node they were loaded from.
+    // Compare-count settings: the config string a compare count window's WINDOW node keeps in CONFIG.
     public class Settings
     {
-        private string _xml = "";
+        public string Config { get; set; } = "";
 
         public static Settings DecentSample()
         {
@@ -282,12 +328,12 @@ namespace CyleNia.EldeLioGUI
         public void Load(XmlNode node)
         {
             if (node != null)
-                _xml = node.OuterXml;
+                Config = XmlHelper.Property(node, "CONFIG", "");
         }
 
         public override string ToString()
         {
-            return _xml;
+            return Config;
         }
     }
 }

@@ -3,10 +3,12 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing;
+using System.Linq;
 using System.Windows.Forms;
 using System.Xml;
 using CyleNia.EldeLioData;
 using CyleNia.EldeLioData.Interfaces;
+using CyleNia.XML;
 
 namespace CyleNia.EldeLioGUI
 {
@@ -65,7 +67,7 @@ namespace CyleNia.EldeLioGUI
         public int Win10WidthAdjustment { get; set; }
     }
 
-    public class AlertForm : StandInWindow
+    public class AlertForm : GridWindow
     {
         public static WindowIconCache WindowIconCache { get; } = new WindowIconCache();
 
@@ -77,13 +79,9 @@ namespace CyleNia.EldeLioGUI
         {
             Register("ALERT_WINDOW", config => new AlertForm(MainDockForm.ConnectionMaster, config));
         }
-
-        public void ToggleExtensionItems(bool show)
-        {
-        }
     }
 
-    public class TopListForm : StandInWindow
+    public class TopListForm : GridWindow
     {
         public static WindowIconCache WindowIconCache { get; } = new WindowIconCache();
 
@@ -95,9 +93,30 @@ namespace CyleNia.EldeLioGUI
         {
             Register("TOP_LIST_WINDOW", config => new TopListForm(MainDockForm.ConnectionMaster, config));
         }
+    }
+
+    // Alert and top list windows: Clear All clears their data, and their extension items (the CSV
+    // logger) follow the CSV logger setting.
+    public class GridWindow : StandInWindow, IClearData
+    {
+        private readonly ToolStripMenuItem _csvLogger = new ToolStripMenuItem("Log to CSV...");
+        private readonly Label _status = new Label { Name = "status", Dock = DockStyle.Bottom, Height = 20 };
+
+        public GridWindow(string kind, string config) : base(kind, config)
+        {
+            (Box.ContextMenuStrip ?? (Box.ContextMenuStrip = new ContextMenuStrip())).Items.Add(_csvLogger);
+            Controls.Add(_status);
+            ToggleExtensionItems(GuiEnvironment.CSVLogger);
+        }
+
+        public void onClearData()
+        {
+            _status.Text = "Data cleared at " + DateTime.Now.ToLongTimeString();
+        }
 
         public void ToggleExtensionItems(bool show)
         {
+            _csvLogger.Available = show;
         }
     }
 
@@ -156,7 +175,8 @@ namespace CyleNia.EldeLioGUI
     {
         public CompareCountConfig(IConnectionMaster connectionMaster, Settings settings, bool isNew) : base("Compare Count Settings", settings?.ToString())
         {
-            AddButtons(true);
+            Box.ReadOnly = false;
+            AddButtons(true).Click += (s, e) => settings.Config = Config;
         }
     }
 
@@ -231,9 +251,12 @@ namespace CyleNia.EldeLioGUI
             Register("CHART", symbol => new Charts(symbol));
         }
 
+        // A new chart takes the symbol it is given, else the config of the default chart settings.
         public static void OpenNewCharts(string symbol, bool openInDockWindow, string dockPanelName, string dockPanelTitle, string dockPanelID)
         {
-            new Charts(symbol).Show();
+            Charts chart = new Charts(symbol ?? XmlHelper.Property(XmlHelper.Node(_defaultSettings, "WINDOW"), "CONFIG", ""));
+            GuiEnvironment.SetWindowOpeningPosition(chart);
+            chart.Show();
         }
 
         public static void SetDefaultChartSettings(XmlNode settings)
@@ -255,18 +278,46 @@ namespace CyleNia.EldeLioGUI
         public const string FORM_TYPE = "EXTERNAL_LINKING";
         public static WindowIconCache WindowIconCache { get; } = new WindowIconCache();
 
-        public ExternalLinking(List<XmlNode> appConfig) : base("External Linking", "")
+        private readonly Label _sent = new Label { Name = "sent", Dock = DockStyle.Bottom, Height = 40 };
+
+        // A symbol sent to the external connector goes to the program's one external linking form.
+        static ExternalLinking()
         {
+            GuiEnvironment.SymbolSentToExternalConnector += symbol => GuiEnvironment.externalLinking?.SendToLinks(symbol);
         }
 
+        // The links, one per line, are edited in the box.
+        public ExternalLinking(List<XmlNode> appConfig) : base("External Linking", "")
+        {
+            Box.ReadOnly = false;
+            Controls.Add(_sent);
+        }
+
+        private IEnumerable<string> Links
+        {
+            get { return Config.Split('\r', '\n').Select(link => link.Trim()).Where(link => link != ""); }
+        }
+
+        private void SendToLinks(string symbol)
+        {
+            _sent.Text = symbol + " sent to: " + string.Join(", ", Links);
+        }
+
+        // <EXTERNAL_LINKS><LINK TARGET="..."/>...</EXTERNAL_LINKS>
         public void ExternalLinksFromXml(string links)
         {
-            Config = links;
+            XmlDocument doc = XmlHelper.Get(System.Text.Encoding.UTF8.GetBytes(links ?? ""));
+            IEnumerable<XmlElement> saved = doc?.DocumentElement?.SelectNodes("LINK")?.OfType<XmlElement>() ?? Enumerable.Empty<XmlElement>();
+            Config = string.Join(Environment.NewLine, saved.Select(link => link.GetAttribute("TARGET")));
         }
 
         public string ExternalLinksToXml()
         {
-            return Config;
+            XmlDocument doc = new XmlDocument();
+            XmlNode root = XmlHelper.NewNode(doc, "EXTERNAL_LINKS");
+            foreach (string link in Links)
+                XmlHelper.SetProperty(XmlHelper.NewNode(root, "LINK"), "TARGET", link);
+            return doc.OuterXml;
         }
 
         public void RestoreLayout(XmlNode description, bool ignorePosition, bool cascadePosition, bool dockPanelMode, string mainDockPanelName, string mainDockPanelTitle, string dockPanelID)
@@ -411,9 +462,13 @@ namespace CyleNia.EldeLioGUI
 
 namespace CyleNia.EldeLioGUI.Surfer
 {
+    // Idea Surfing: while running, brings the open windows to the front one after another, every
+    // GuiEnvironment.timeBetweenSurfs milliseconds; its state goes out through UpdateSurfingStatus.
     public class SurfManager
     {
         private static readonly SurfManager _instance = new SurfManager();
+        private Timer _timer;
+        private int _next;
 
         public static SurfManager Instance()
         {
@@ -423,21 +478,41 @@ namespace CyleNia.EldeLioGUI.Surfer
         public bool Enabled { get; set; }
         public bool IsRunning { get; private set; }
 
+        // Starts the round of windows again.
         public void Reset()
         {
-            IsRunning = false;
+            _next = 0;
         }
 
         public void Start(bool userRequested)
         {
+            _timer?.Dispose();
+            _timer = null;
             IsRunning = Enabled;
+            if (IsRunning)
+            {
+                _timer = new Timer { Interval = Math.Max(1000, GuiEnvironment.timeBetweenSurfs) };
+                _timer.Tick += (s, e) => Surf();
+                _timer.Start();
+            }
             GuiEnvironment.UpdateSurfingStatus?.Invoke(IsRunning, 0);
         }
 
         public void Stop(bool disable)
         {
+            _timer?.Dispose();
+            _timer = null;
             IsRunning = false;
+            if (disable)
+                Enabled = false;
             GuiEnvironment.UpdateSurfingStatus?.Invoke(false, 0);
+        }
+
+        private void Surf()
+        {
+            List<StandInWindow> windows = Application.OpenForms.OfType<StandInWindow>().Where(form => form.Visible && !form.Modal).ToList();
+            if (windows.Count > 0)
+                windows[_next++ % windows.Count].BringToFront();
         }
     }
 }
@@ -451,8 +526,28 @@ namespace CyleNia.EldeLioGUI.AIAssistant
 
     public class AIAssistantForm : StandInWindow
     {
+        private readonly Label _launches = new Label { Name = "launches", Dock = DockStyle.Bottom, Height = 20 };
+
+        // Each opening counts as a launch in the user settings; the start-up choices kept there are offered.
         public AIAssistantForm(AIHelpType helpType) : base("AI Assistant", helpType.ToString())
         {
+            Controls.Add(_launches);
+            AddChoice("launchOnStart", "Launch the AI Assistant at start", GuiEnvironment.GetLaunchAiAssistantOnStart, GuiEnvironment.SetLaunchAiAssistantOnStart);
+            AddChoice("onboarding", "Show onboarding", GuiEnvironment.GetDisplayEldeLioOnboarding, GuiEnvironment.SetDisplayEldeLioOnboarding);
+        }
+
+        private void AddChoice(string name, string text, Func<bool> get, Action<bool> set)
+        {
+            CheckBox box = new CheckBox { Name = name, Text = text, Dock = DockStyle.Bottom, Checked = get?.Invoke() ?? false };
+            box.CheckedChanged += (s, e) => set?.Invoke(box.Checked);
+            Controls.Add(box);
+        }
+
+        protected override void OnLoad(EventArgs e)
+        {
+            base.OnLoad(e);
+            GuiEnvironment.RecordAiAssistantLaunch?.Invoke();
+            _launches.Text = "Launches: " + (GuiEnvironment.GetAiAssistantLaunchCount?.Invoke() ?? 0);
         }
 
         public static void RegisterLayout()
@@ -553,15 +648,22 @@ namespace CyleNia.EldeLioGUI.RealTimeStockRace
 {
     public class RealTimeStockRaceForm : StandInWindow
     {
+        // Shows the config, and below it the initial sort: type, column sorted on, column it is based on.
         public RealTimeStockRaceForm(IConnectionMaster connectionMaster, string config, object symbols, object parent, object layout,
             TopListSortType? sortType, string sortOnWireName, string basedOnWireName)
-            : base("Real-Time Stock Race", config + (sortType.HasValue ? Environment.NewLine + "Sort: " + sortType + " " + sortOnWireName + " " + basedOnWireName : ""))
+            : base("Real-Time Stock Race", config)
         {
+            Controls.Add(new Label { Name = "sort", Dock = DockStyle.Bottom, Height = 20, Text = "Sort: " + sortType + " " + sortOnWireName + " " + basedOnWireName });
         }
 
         public static void RegisterLayout()
         {
-            Register("REAL_TIME_STOCK_RACE", config => new RealTimeStockRaceForm(MainDockForm.ConnectionMaster, config, null, null, null, null, null, null));
+            LayoutManager.Instance().AddRestoreRule("REAL_TIME_STOCK_RACE", (node, a, b, c, d, e, f) =>
+            {
+                bool sorted = Enum.TryParse(XmlHelper.Property(node, "INITIAL_SORTTYPE", ""), out TopListSortType sortType);
+                new RealTimeStockRaceForm(MainDockForm.ConnectionMaster, XmlHelper.Property(node, "CONFIG", ""), null, null, null, sorted ? sortType : (TopListSortType?)null,
+                    XmlHelper.Property(node, "INITIAL_SORTON_COLUMN_WIRENAME", ""), XmlHelper.Property(node, "INITIAL_BASEDON_COLUMN_WIRENAME", "")).Show();
+            });
         }
     }
 
@@ -664,13 +766,20 @@ namespace CyleNia.EldeLioGUI.Support
 
 namespace CyleNia.EldeLioSpeechManager
 {
+    // Speaks nothing here; keeps the mute state and shows it in its one form.
     public class SpeechManager
     {
+        private CyleNia.EldeLioGUI.StandInWindow _form;
+
         public bool Mute { get; set; }
 
         public void ShowSpeechManagerForm()
         {
-            new CyleNia.EldeLioGUI.StandInWindow("Speech Manager", Mute ? "Sounds are muted." : "Sounds are on.").Show();
+            if (_form == null || _form.IsDisposed)
+                _form = new CyleNia.EldeLioGUI.StandInWindow("Speech Manager", "");
+            _form.Config = Mute ? "Sounds are muted." : "Sounds are on.";
+            _form.Show();
+            _form.BringToFront();
         }
     }
 }
