@@ -14,8 +14,8 @@ namespace EldeLio
     /// <summary>
     /// The OAuth exchange with the Lightspeed sign-in service: a request token first, then an
     /// access token once the user has signed in with it. Both replies are form-encoded
-    /// "oauth_token=..&amp;oauth_token_secret=..". Token and TokenSecret are "" until a step
-    /// succeeds; MainForm polls Token == "" and also loads saved access tokens into them.
+    /// "oauth_token=..&amp;oauth_token_secret=..". Token is "" when no request token could be had;
+    /// MainForm polls Token == "" and also loads saved access tokens into them.
     /// </summary>
     public class oAuthLightSpeed
     {
@@ -35,25 +35,28 @@ namespace EldeLio
 
         /// <summary>
         /// Signs the user in with the current request token and swaps it for an access token.
-        /// On failure both values are "" and false is returned.
+        /// On failure false is returned and the request token is kept for another try.
         /// </summary>
         public bool getAccessToken(string userName, string password)
         {
             string body = "oauth_token=" + Uri.EscapeDataString(Token ?? "") +
                           "&username=" + Uri.EscapeDataString(userName ?? "") +
                           "&password=" + Uri.EscapeDataString(password ?? "");
-            SetTokens(Post(AccessTokenUrl, body));
-            return Token != "";
+            return SetTokens(Post(AccessTokenUrl, body), false);
         }
 
-        private void SetTokens(Dictionary<string, string> reply)
+        private bool SetTokens(Dictionary<string, string> reply, bool clearOnFailure = true)
         {
             string token, secret;
             reply.TryGetValue("oauth_token", out token);
             reply.TryGetValue("oauth_token_secret", out secret);
             bool ok = !string.IsNullOrEmpty(token) && !string.IsNullOrEmpty(secret);
-            Token = ok ? token : "";
-            TokenSecret = ok ? secret : "";
+            if (ok || clearOnFailure)
+            {
+                Token = ok ? token : "";
+                TokenSecret = ok ? secret : "";
+            }
+            return ok;
         }
 
         /// <summary>

@@ -228,12 +228,12 @@ namespace EldeLio
             // MainForm's handler stores the choice and picks the config window factory.
             if (_smallConfigWindow.Checked != _settings.UseSmallConfigWindow)
                 ConfigWindow.OnAdvancedConfigWinChanged?.Invoke(this, new ConfigArgs(_smallConfigWindow.Checked));
-            if (_quantity.Value != _settings.OEPDefaultOrderQuantity)
-            {
-                _settings.OEPDefaultOrderQuantity = _quantity.Value;
-                GuiEnvironment.OnDefaultTradeSizeUpdated?.Invoke(_quantity.Value, _settings.OEPDefaultOrderQuantityUnits, "Options");
-            }
+            bool quantityChanged = _quantity.Value != _settings.OEPDefaultOrderQuantity;
+            _settings.OEPDefaultOrderQuantity = _quantity.Value;
             _settings.Save();
+            // Saved first: the open charts read the saved quantity when MainForm syncs them.
+            if (quantityChanged)
+                GuiEnvironment.OnDefaultTradeSizeUpdated?.Invoke(_quantity.Value, _settings.OEPDefaultOrderQuantityUnits, "Options");
         }
     }
 }

@@ -39,7 +39,8 @@ namespace CyleNia.EldeLioGUI
                 if (section != null)
                 {
                     foreach (SettingElement element in section.Settings)
-                        _stored[element.Name] = element.Value?.ValueXml?.InnerText;
+                        // Mono writes an empty value as a line break and indentation.
+                        _stored[element.Name] = string.IsNullOrWhiteSpace(element.Value?.ValueXml?.InnerText) ? "" : element.Value.ValueXml.InnerText;
                 }
             }
             catch (Exception e)

@@ -45,7 +45,10 @@ namespace CyleNia.Extensions
                 return;
             try
             {
-                Process.Start(url);
+                // Mono's Process.Start cannot open a URL on Linux; xdg-open does.
+                Process.Start(Environment.OSVersion.Platform == PlatformID.Unix
+                    ? new ProcessStartInfo("xdg-open", "\"" + url + "\"") { UseShellExecute = false }
+                    : new ProcessStartInfo(url));
             }
             catch (Exception ex)
             {

@@ -53,6 +53,14 @@ namespace CefSharp
 
 namespace AutoUpdaterDotNET
 {
+    using System.Diagnostics;
+    using System.Drawing;
+    using System.Net;
+    using System.Reflection;
+    using System.Runtime.CompilerServices;
+    using System.Threading;
+    using System.Xml;
+
     public delegate void CheckForUpdateEventHandler(UpdateInfoEventArgs args);
 
     public delegate void ApplicationExitEventHandler();
@@ -61,8 +69,15 @@ namespace AutoUpdaterDotNET
     {
         public Exception Error { get; set; }
         public bool IsUpdateAvailable { get; set; }
+        public Version CurrentVersion { get; set; }
+        public Version InstalledVersion { get; set; }
+        public string DownloadURL { get; set; }
     }
 
+    /// <summary>
+    /// Reads the AutoUpdater.NET feed (&lt;item&gt;&lt;version/&gt;&lt;url/&gt;&lt;/item&gt;) at the given
+    /// URL and compares its version with the version of the application that asked.
+    /// </summary>
     public static class AutoUpdater
     {
         public static bool Synchronous;
@@ -71,12 +86,79 @@ namespace AutoUpdaterDotNET
         public static event CheckForUpdateEventHandler CheckForUpdateEvent;
         public static event ApplicationExitEventHandler ApplicationExitEvent;
 
+        [MethodImpl(MethodImplOptions.NoInlining)]
         public static void Start(string appCast)
         {
+            Version installed = Assembly.GetCallingAssembly().GetName().Version;
+            if (Synchronous)
+                Check(appCast, installed);
+            else
+                new Thread(() => Check(appCast, installed)) { IsBackground = true }.Start();
         }
 
+        private static void Check(string appCast, Version installed)
+        {
+            UpdateInfoEventArgs args = new UpdateInfoEventArgs { InstalledVersion = installed };
+            try
+            {
+                XmlDocument feed = new XmlDocument();
+                using (WebClient client = new WebClient())
+                    feed.LoadXml(client.DownloadString(appCast));
+                XmlElement item = feed.DocumentElement;
+                args.CurrentVersion = new Version(item["version"].InnerText.Trim());
+                args.DownloadURL = item["url"]?.InnerText.Trim();
+                args.IsUpdateAvailable = args.CurrentVersion > installed;
+            }
+            catch (Exception e)
+            {
+                args.Error = e;
+            }
+            CheckForUpdateEvent?.Invoke(args);
+        }
+
+        /// <summary>
+        /// The update form: Update opens the download in the browser and asks the application to
+        /// exit (ApplicationExitEvent); Later closes the form.
+        /// </summary>
         public static void ShowUpdateForm(UpdateInfoEventArgs args)
         {
+            using (Form form = new Form())
+            {
+                form.Text = "Update Available";
+                form.Name = "UpdateForm";
+                form.TopMost = TopMost;
+                form.FormBorderStyle = FormBorderStyle.FixedDialog;
+                form.StartPosition = FormStartPosition.CenterScreen;
+                form.MaximizeBox = form.MinimizeBox = false;
+                form.ClientSize = new Size(360, 110);
+                form.Controls.Add(new Label
+                {
+                    Name = "message",
+                    Text = "A new version " + args.CurrentVersion + " is available. You are using version " + args.InstalledVersion + ".",
+                    Location = new Point(12, 12),
+                    Size = new Size(336, 50),
+                });
+                Button update = new Button { Name = "update", Text = "Update", DialogResult = DialogResult.OK, Location = new Point(192, 75) };
+                Button later = new Button { Name = "later", Text = "Later", DialogResult = DialogResult.Cancel, Location = new Point(273, 75) };
+                form.Controls.Add(update);
+                form.Controls.Add(later);
+                form.AcceptButton = update;
+                form.CancelButton = later;
+                if (form.ShowDialog() != DialogResult.OK)
+                    return;
+            }
+            try
+            {
+                // Mono's Process.Start cannot open a URL on Linux; xdg-open does.
+                Process.Start(Environment.OSVersion.Platform == PlatformID.Unix
+                    ? new ProcessStartInfo("xdg-open", "\"" + args.DownloadURL + "\"") { UseShellExecute = false }
+                    : new ProcessStartInfo(args.DownloadURL));
+            }
+            catch (Exception e)
+            {
+                CyleNia.Logging.TILogger.Error("Could not open " + args.DownloadURL, e);
+            }
+            ApplicationExitEvent?.Invoke();
         }
     }
 }

@@ -268,8 +268,12 @@ namespace CyleNia.EldeLioGUI
         {
         }
 
+        /// <summary>The default order quantity of the user settings when last synced.</summary>
+        public decimal DefaultTradeSize { get; private set; }
+
         public void SyncDefaultTradeSizeWithOptions()
         {
+            DefaultTradeSize = new ConfigSettings(GuiEnvironment.AppNameInternal).OEPDefaultOrderQuantity;
         }
     }
 

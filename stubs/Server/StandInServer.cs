@@ -76,6 +76,7 @@ namespace StandInServer
                 var layout = ReadData("cloud", request.QueryString["code"] + ".xml");
                 return layout == null ? new HttpReply(404, "text/plain", "not found") : new HttpReply(200, "text/xml; charset=utf-8", layout);
             });
+            HttpRoutes.Register(this, _data);
         }
 
         private static int ChoosePort(int port, XmlElement settings, string name)
@@ -497,7 +498,8 @@ namespace StandInServer
                 var reply = handler == null ? new HttpReply(404, "text/plain", "not found") : handler(context.Request, body.ToArray());
                 context.Response.StatusCode = reply.Status;
                 context.Response.ContentType = reply.ContentType;
-                context.Response.ContentLength64 = reply.Body.Length;
+                // An HTTP/1.0 reply ends with the connection (Mono's client frees a connection only then).
+                if (context.Request.ProtocolVersion == HttpVersion.Version10) context.Response.KeepAlive = false; else context.Response.ContentLength64 = reply.Body.Length;
                 context.Response.OutputStream.Write(reply.Body, 0, reply.Body.Length);
             }
             catch (Exception e)
