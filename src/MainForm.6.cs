@@ -170,6 +170,7 @@ namespace EldeLio
 					if (_getLayoutFromServerFailed) {
 						GetLayoutFromServer();
 					}
+					if (!_loadedDefaultLayoutAfterReceivingGlobalSettings) { _loadedDefaultLayoutAfterReceivingGlobalSettings = true; LoginOK(); }
 					break;
 				case AccountStatus.Expired:
 					ToolBarIndicesSubscribe(false);

@@ -273,7 +273,7 @@ namespace EldeLio
                 SupportUploadLogger.Log("MainForm.MainForm_FormClosing — shutdown complete, calling Application.Exit");
                 // Application.Exit needs a running message loop. Without one, Environment.Exit
                 // ends the process with exit code 1.
-                if (Application.MessageLoop)
+                if (Application.MessageLoop || Visible)
                 {
                     Application.Exit();
                 }

@@ -82,7 +82,7 @@ namespace CyleNia.EldeLioGUI
 
 namespace CyleNia.EldeLioGUI.LimitAlerts
 {
-    public class LimitAlertsForm : StandInWindow
+    public class LimitAlertsForm : StandInWindow, ISaveLayout
     {
         public static bool inDemoMode;
         public static WindowIconCache WindowIconCache { get; } = new WindowIconCache();

@@ -67,7 +67,7 @@ namespace CyleNia.EldeLioGUI
         public int Win10WidthAdjustment { get; set; }
     }
 
-    public class AlertForm : GridWindow
+    public class AlertForm : GridWindow, ISaveLayout
     {
         public static WindowIconCache WindowIconCache { get; } = new WindowIconCache();
 
@@ -81,7 +81,7 @@ namespace CyleNia.EldeLioGUI
         }
     }
 
-    public class TopListForm : GridWindow
+    public class TopListForm : GridWindow, ISaveLayout
     {
         public static WindowIconCache WindowIconCache { get; } = new WindowIconCache();
 
@@ -120,7 +120,7 @@ namespace CyleNia.EldeLioGUI
         }
     }
 
-    public class MultiStrategy : StandInWindow
+    public class MultiStrategy : StandInWindow, ISaveLayout
     {
         public static WindowIconCache WindowIconCache { get; } = new WindowIconCache();
 
@@ -134,7 +134,7 @@ namespace CyleNia.EldeLioGUI
         }
     }
 
-    public class CompareCount : StandInWindow
+    public class CompareCount : StandInWindow, ISaveLayout
     {
         public static WindowIconCache WindowIconCache { get; } = new WindowIconCache();
         private Settings _settings = Settings.DecentSample();
@@ -145,11 +145,11 @@ namespace CyleNia.EldeLioGUI
 
         public static void RegisterLayout()
         {
-            LayoutManager.Instance().AddRestoreRule("COMPARE_COUNT_WINDOW", (node, a, b, c, d, e, f) =>
+            Register<CompareCount>("COMPARE_COUNT_WINDOW", (node, a, b, c, d, e, f) =>
             {
                 CompareCount form = new CompareCount(MainDockForm.ConnectionMaster);
                 form.Restore(node, a, b, c, d, e, f);
-                form.Show();
+                form.RestoreLayout(node, a, b, c, d, e, f);
             });
         }
 
@@ -180,7 +180,7 @@ namespace CyleNia.EldeLioGUI
         }
     }
 
-    public class OddsMakerResults : StandInWindow
+    public class OddsMakerResults : StandInWindow, ISaveLayout
     {
         public OddsMakerResults(string config) : base("OddsMaker Results", config)
         {
@@ -192,7 +192,7 @@ namespace CyleNia.EldeLioGUI
         }
     }
 
-    public class WebLink : StandInWindow
+    public class WebLink : StandInWindow, ISaveLayout
     {
         public WebLink(string url) : base("Web Link", url)
         {
@@ -209,7 +209,7 @@ namespace CyleNia.EldeLioGUI
         }
     }
 
-    public class WelcomeScreen : StandInWindow
+    public class WelcomeScreen : StandInWindow, ISaveLayout
     {
         public WelcomeScreen(bool fromMenu, string url, Form parent = null) : base("Welcome Screen", url)
         {
@@ -221,7 +221,7 @@ namespace CyleNia.EldeLioGUI
         }
     }
 
-    public class ChannelBarForm : StandInWindow
+    public class ChannelBarForm : StandInWindow, ISaveLayout
     {
         public ChannelBarForm(bool fromMenu, string url, Form parent = null) : base("Channel Bar", url)
         {
@@ -236,7 +236,7 @@ namespace CyleNia.EldeLioGUI
         }
     }
 
-    public class Charts : StandInWindow
+    public class Charts : StandInWindow, ISaveLayout
     {
         public static bool InDemoMode;
         public static WindowIconCache WindowIconCache { get; } = new WindowIconCache();
@@ -324,14 +324,6 @@ namespace CyleNia.EldeLioGUI
             return doc.OuterXml;
         }
 
-        public void RestoreLayout(XmlNode description, bool ignorePosition, bool cascadePosition, bool dockPanelMode, string mainDockPanelName, string mainDockPanelTitle, string dockPanelID)
-        {
-        }
-
-        public void SaveLayout(XmlNode parent)
-        {
-        }
-
         public void UpdateIBAPITimeout()
         {
         }
@@ -358,14 +350,6 @@ namespace CyleNia.EldeLioGUI
         public SymbolListForm CreateCopyFromRestoreBounds()
         {
             return new SymbolListForm(_connectionMaster, _cacheManager) { StartPosition = FormStartPosition.Manual, Bounds = RestoreBounds };
-        }
-
-        public void RestoreLayout(XmlNode description, bool ignorePosition, bool cascadePosition, bool dockPanelMode, string mainDockPanelName, string mainDockPanelTitle, string dockPanelID)
-        {
-        }
-
-        public void SaveLayout(XmlNode parent)
-        {
         }
 
         public void selectTheFont()
@@ -528,7 +512,7 @@ namespace CyleNia.EldeLioGUI.AIAssistant
         CyleNiaTrade
     }
 
-    public class AIAssistantForm : StandInWindow
+    public class AIAssistantForm : StandInWindow, ISaveLayout
     {
         private readonly Label _launches = new Label { Name = "launches", Dock = DockStyle.Bottom, Height = 20 };
 
@@ -650,7 +634,7 @@ namespace CyleNia.EldeLioGUI.AIAssistant
 
 namespace CyleNia.EldeLioGUI.RealTimeStockRace
 {
-    public class RealTimeStockRaceForm : StandInWindow
+    public class RealTimeStockRaceForm : StandInWindow, ISaveLayout
     {
         // Shows the config, and below it the initial sort: type, column sorted on, column it is based on.
         public RealTimeStockRaceForm(IConnectionMaster connectionMaster, string config, object symbols, object parent, object layout,
@@ -662,11 +646,11 @@ namespace CyleNia.EldeLioGUI.RealTimeStockRace
 
         public static void RegisterLayout()
         {
-            LayoutManager.Instance().AddRestoreRule("REAL_TIME_STOCK_RACE", (node, a, b, c, d, e, f) =>
+            Register<RealTimeStockRaceForm>("REAL_TIME_STOCK_RACE", (node, a, b, c, d, e, f) =>
             {
                 bool sorted = Enum.TryParse(XmlHelper.Property(node, "INITIAL_SORTTYPE", ""), out TopListSortType sortType);
                 new RealTimeStockRaceForm(MainDockForm.ConnectionMaster, XmlHelper.Property(node, "CONFIG", ""), null, null, null, sorted ? sortType : (TopListSortType?)null,
-                    XmlHelper.Property(node, "INITIAL_SORTON_COLUMN_WIRENAME", ""), XmlHelper.Property(node, "INITIAL_BASEDON_COLUMN_WIRENAME", "")).Show();
+                    XmlHelper.Property(node, "INITIAL_SORTON_COLUMN_WIRENAME", ""), XmlHelper.Property(node, "INITIAL_BASEDON_COLUMN_WIRENAME", "")).RestoreLayout(node, a, b, c, d, e, f);
             });
         }
     }
@@ -688,7 +672,7 @@ namespace CyleNia.EldeLioGUI.RealTimeStockRace
 
 namespace CyleNia.EldeLioGUI.EnhancedSingleStockWindow
 {
-    public class EnhancedSingleStockDockWindow : StandInWindow
+    public class EnhancedSingleStockDockWindow : StandInWindow, ISaveLayout
     {
         public static WindowIconCache WindowIconCache { get; } = new WindowIconCache();
 
