@@ -22,7 +22,7 @@ namespace StandInServer
             var requestTokens = new Dictionary<string, string>();
             var accessTokens = new Dictionary<string, KeyValuePair<string, XmlElement>>();
 
-            server.RegisterRoute("POST", "/support_upload", (request, body) => SupportUpload(data, request, body));
+            server.RegisterRoute("POST", "/support_upload", (request, body) => SupportUpload(server, data, request, body));
             foreach (var feed in new[] { "prod", "beta", "dev" })
             {
                 var file = Path.Combine(data, "update", feed + ".xml");
@@ -41,7 +41,7 @@ namespace StandInServer
             server.RegisterRoute("POST", "/lightspeed/access_token", (request, body) =>
             {
                 var form = ParseForm(body);
-                var user = User(data, Value(form, "username"));
+                var user = server.FindUser(Value(form, "username"));
                 bool issued;
                 lock (requestTokens)
                 {
@@ -75,7 +75,7 @@ namespace StandInServer
             // The exchange agreements a user has signed, "0" when none (exchanges.xml).
             server.RegisterRoute("GET", "/exchanges", (request, body) =>
             {
-                var agreements = Load(data, "exchanges.xml")?.SelectNodes("USER").Cast<XmlElement>()
+                var agreements = server.LoadXml("exchanges.xml")?.SelectNodes("USER").Cast<XmlElement>()
                     .FirstOrDefault(u => u.GetAttribute("NAME") == request.QueryString["username"]);
                 return Form(agreements == null ? "0" : agreements.GetAttribute("AGREEMENTS"));
             });
@@ -85,7 +85,7 @@ namespace StandInServer
         /// Multipart form: secret, username and the file part logfile. The secret must match
         /// support_upload.xml; the file is kept in uploads/.
         /// </summary>
-        private static HttpReply SupportUpload(string data, HttpListenerRequest request, byte[] body)
+        private static HttpReply SupportUpload(Server server, string data, HttpListenerRequest request, byte[] body)
         {
             var fields = new Dictionary<string, string>();
             string fileName = null;
@@ -106,7 +106,7 @@ namespace StandInServer
             }
             string secret;
             fields.TryGetValue("secret", out secret);
-            var expected = Load(data, "support_upload.xml")?.GetAttribute("SECRET");
+            var expected = server.LoadXml("support_upload.xml")?.GetAttribute("SECRET");
             if (string.IsNullOrEmpty(expected) || secret != expected)
             {
                 return Result(false, "Invalid secret key.");
@@ -260,26 +260,6 @@ namespace StandInServer
         private static string NewToken()
         {
             return Guid.NewGuid().ToString("N");
-        }
-
-        private static XmlElement User(string data, string name)
-        {
-            return Load(data, "users.xml")?.SelectNodes("USER").Cast<XmlElement>().FirstOrDefault(u => u.GetAttribute("NAME") == name);
-        }
-
-        private static XmlElement Load(string data, string file)
-        {
-            var path = Path.Combine(data, file);
-            var document = new XmlDocument();
-            lock (_lock)
-            {
-                if (!File.Exists(path))
-                {
-                    return null;
-                }
-                document.Load(path);
-            }
-            return document.DocumentElement;
         }
     }
 }

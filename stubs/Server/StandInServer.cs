@@ -274,8 +274,7 @@ namespace StandInServer
         private void Login(Session session, long id, Dictionary<string, byte[]> pairs)
         {
             var name = Wire.Text(pairs, "username");
-            var users = LoadXml("users.xml");
-            var user = users?.SelectNodes("USER").Cast<XmlElement>().FirstOrDefault(u => u.GetAttribute("NAME") == name);
+            var user = FindUser(name);
             DateTime testDrive;
             var hasTestDrive = user != null && DateTime.TryParse(user.GetAttribute("TEST_DRIVE_START"), CultureInfo.InvariantCulture, DateTimeStyles.None, out testDrive) && testDrive > DateTime.Now;
             string status;
@@ -528,7 +527,12 @@ namespace StandInServer
             }
         }
 
-        private XmlElement LoadXml(string relativePath)
+        internal XmlElement FindUser(string name)
+        {
+            return LoadXml("users.xml")?.SelectNodes("USER").Cast<XmlElement>().FirstOrDefault(u => u.GetAttribute("NAME") == name);
+        }
+
+        internal XmlElement LoadXml(string relativePath)
         {
             var path = Path.Combine(_data, relativePath);
             var document = new XmlDocument();
