@@ -391,8 +391,8 @@ namespace EldeLio
     private void exchangeAgreementToolStripMenuItem_Click(object sender, EventArgs e)
     {
       // The username is URL-escaped and appended to the configured action, with null treated as
-      // empty. With an empty action, Process.Start gets just the escaped name.
-      Process.Start(XmlHelper.Property(XmlHelper.Node(_appConfig, "EXCHANGE_AGREEMENTS"), "ACTION", "")
+      // empty. With an empty action, ShellExecute gets just the escaped name.
+      NativeMethods.ShellExecute(XmlHelper.Property(XmlHelper.Node(_appConfig, "EXCHANGE_AGREEMENTS"), "ACTION", "")
         + Uri.EscapeDataString(_connectionMaster.LoginManager.Username ?? ""));
     }
 

@@ -356,7 +356,7 @@ namespace EldeLio
                         popUp.Dispose();
                     }
                     _exchangePageFiredOnce = true;
-                    System.Diagnostics.Process.Start(exchangeUrl);
+                    NativeMethods.ShellExecute(exchangeUrl);
                 }
                 Application.Exit();
                 return;

@@ -181,7 +181,7 @@ namespace EldeLio
 						// NOTE: Not for optima builds, which don't have payments and should never get this message
 						DialogResult result = MessageBox.Show("Your account has expired.  Click OK to open a browser window to manage your account.", accountStatusToolStripMenuItem.Text, MessageBoxButtons.OKCancel, MessageBoxIcon.Warning, MessageBoxDefaultButton.Button1);
 						if (result == DialogResult.OK) {
-							System.Diagnostics.Process.Start(XmlHelper.PropertyForCulture(XmlHelper.Node(_appConfig, "ACCOUNT_MANAGEMENT"), "TEXT", "https://www.vendor.example/AccountManagement/"));
+							NativeMethods.ShellExecute(XmlHelper.PropertyForCulture(XmlHelper.Node(_appConfig, "ACCOUNT_MANAGEMENT"), "TEXT", "https://www.vendor.example/AccountManagement/"));
 						}
 					}
 					if (_lightSpeedEnabled) {
@@ -207,7 +207,7 @@ namespace EldeLio
 						string message = "Your Test Drive Account has been created. Please note, the Test Drive will only start on " + testDriveStartDate + ".  Click OK to open a browser window to manage your account.";
 						DialogResult result = MessageBox.Show(message, accountStatusToolStripMenuItem.Text, MessageBoxButtons.OKCancel, MessageBoxIcon.Information, MessageBoxDefaultButton.Button1);
 						if (result == DialogResult.OK) {
-							System.Diagnostics.Process.Start(XmlHelper.PropertyForCulture(XmlHelper.Node(_appConfig, "ACCOUNT_MANAGEMENT"), "TEXT", "https://www.vendor.example/AccountManagement/"));
+							NativeMethods.ShellExecute(XmlHelper.PropertyForCulture(XmlHelper.Node(_appConfig, "ACCOUNT_MANAGEMENT"), "TEXT", "https://www.vendor.example/AccountManagement/"));
 						}
 					}
 					break;

@@ -116,7 +116,7 @@ namespace EldeLio
         private void upgradeNowToolStripMenuItem_Click(object sender, EventArgs e)
         {
             GuiEnvironment.RecordUseCase(@"Main.File.UpgradeNow", _sendManager);
-            Process.Start(_upgradeInfo.UpgradeUrl);
+            NativeMethods.ShellExecute(_upgradeInfo.UpgradeUrl);
         }
 
         private void timer1_Tick(object sender, EventArgs e)

@@ -3,8 +3,10 @@
 // Mono, so the two functions are plain C# that do the same job through Windows Forms: the handle
 // is mapped back to its Form with Control.FromHandle, and showCmd and rcNormalPosition are read
 // from and written to the Form's WindowState and bounds. The signatures are those of the
-// [DllImport] declarations, so callers are unchanged.
+// [DllImport] declarations, so callers are unchanged. ShellExecute opens a page the way
+// Process.Start does on Windows.
 using System;
+using System.Diagnostics;
 using System.Drawing;
 using System.Windows.Forms;
 
@@ -82,6 +84,18 @@ namespace EldeLio
                     break;
             }
             return true;
+        }
+
+        /// <summary>
+        /// Opens a URL (or file) with the user's default program, as Process.Start(url) does on
+        /// Windows. Mono 6.8 on Linux never reaches its xdg-open fallback for a URL, so there
+        /// xdg-open is started directly.
+        /// </summary>
+        public static void ShellExecute(string url)
+        {
+            Process.Start(Environment.OSVersion.Platform == PlatformID.Unix
+                ? new ProcessStartInfo("xdg-open", "\"" + url + "\"") { UseShellExecute = false }
+                : new ProcessStartInfo(url));
         }
     }
 }

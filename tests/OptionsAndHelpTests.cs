@@ -1,5 +1,4 @@
 using System;
-using System.ComponentModel;
 using System.Configuration;
 using System.Diagnostics;
 using System.IO;
@@ -347,12 +346,8 @@ namespace EldeLio.Tests
                     Assert.True(item.Available);
                     Assert.Equal("Upgrade Now", item.Text);
                     var before = Opened().Length;
-                    var error = Record.Exception(() => item.PerformClick());
-                    if (error == null)
-                        Assert.True(PumpUntil(() => Opened().Skip(before).Contains(upgradeInfo.UpgradeUrl)));
-                    else
-                        // Mono's Process.Start cannot open a URL (see the report); elsewhere the browser opens it.
-                        Assert.IsType<Win32Exception>(error);
+                    item.PerformClick();
+                    Assert.True(PumpUntil(() => Opened().Skip(before).Contains(upgradeInfo.UpgradeUrl)));
                 });
             }
             finally
@@ -438,7 +433,10 @@ namespace EldeLio.Tests
                 Assert.Equal("DEMO", Saved().LightspeedUserName);
                 Assert.NotEqual("", Saved().LightspeedAccessToken);
                 Assert.Equal("1", Saved().ExchangeAgreements);
-                Assert.True(Menu(mainForm, "exchangeAgreementToolStripMenuItem").Available);
+                var agreement = Menu(mainForm, "exchangeAgreementToolStripMenuItem");
+                Assert.True(agreement.Available);
+                agreement.PerformClick();
+                Assert.True(PumpUntil(() => Opened().Contains("http://127.0.0.1:9081/exchange_agreement?username=DEMO")));
                 Assert.True(Field<System.Windows.Forms.Timer>(mainForm, "timerLightspeed").Enabled);
                 Assert.True(PumpUntil(() => Menu(mainForm, "accountStatusToolStripMenuItem").ForeColor == System.Drawing.Color.Green));
                 // The tick panel's double click and the timer ask for the credentials again and store them.
@@ -595,11 +593,8 @@ namespace EldeLio.Tests
                 var popup = Window("^Exchange Agreements$");
                 Assert.NotNull(popup);
                 Output("xdotool", "key --window " + popup + " Return");
-                var exceptions = Path.Combine(dir, "home", "EldeLioChildAgreements", "EXCEPTION_LOG.txt");
-                Assert.True(SpinWait.SpinUntil(() => child.HasExited || File.Exists(exceptions), 15000));
-                if (!child.HasExited)
-                    // Mono's Process.Start cannot open the agreements page (see the report), so the exit after it is not reached.
-                    Assert.Contains("Win32Exception", File.ReadAllText(exceptions));
+                Assert.True(child.WaitForExit(15000));
+                Assert.Contains("http://127.0.0.1:9081/exchange_agreement?username=bob", Opened());
             }
             finally
             {
