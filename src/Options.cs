@@ -165,7 +165,6 @@ namespace EldeLio
             _connections.Items.Clear();
             foreach (KeyValuePair<string, CyleNia.ServerConnection.IConnectionFactory> connection in connectionHelper.Connections)
                 _connections.Items.Add(new ConnectionFactoryWrapper(connection.Key, connection.Value));
-            _connections.SelectedItem = _connections.Items.Cast<ConnectionFactoryWrapper>().FirstOrDefault(c => c.ToString() == _settings.ConnectionName);
         }
 
         /// <summary>
@@ -174,14 +173,19 @@ namespace EldeLio
         /// </summary>
         public void ShowTabByName(string tab, string subTab)
         {
-            TabPage page = _tabs.TabPages.Cast<TabPage>().FirstOrDefault(p => string.Equals(p.Name, tab, StringComparison.OrdinalIgnoreCase) || string.Equals(p.Text, tab, StringComparison.OrdinalIgnoreCase));
+            TabPage page = Named(_tabs, tab);
             if (page == null)
                 return;
             _tabs.SelectedTab = page;
             TabControl inner = page.Controls.OfType<Control>().SelectMany(c => c.Controls.OfType<TabControl>()).FirstOrDefault();
-            TabPage subPage = inner?.TabPages.Cast<TabPage>().FirstOrDefault(p => string.Equals(p.Name, subTab, StringComparison.OrdinalIgnoreCase) || string.Equals(p.Text, subTab, StringComparison.OrdinalIgnoreCase));
+            TabPage subPage = inner == null ? null : Named(inner, subTab);
             if (subPage != null)
                 inner.SelectedTab = subPage;
+        }
+
+        private static TabPage Named(TabControl tabs, string name)
+        {
+            return tabs.TabPages.Cast<TabPage>().FirstOrDefault(p => string.Equals(p.Name, name, StringComparison.OrdinalIgnoreCase) || string.Equals(p.Text, name, StringComparison.OrdinalIgnoreCase));
         }
 
         public void UpdateUpgradeInfo(UpgradeInfo upgradeInfo)

@@ -43,6 +43,12 @@ namespace CyleNia.Extensions
             ToolStripMenuItem item = sender as ToolStripMenuItem;
             if (item == null || !_urls.TryGetValue(item, out url))
                 return;
+            OpenUrl(url);
+        }
+
+        /// <summary>Opens the URL in the user's browser; a failure is logged.</summary>
+        internal static void OpenUrl(string url)
+        {
             try
             {
                 // Mono's Process.Start cannot open a URL on Linux; xdg-open does.

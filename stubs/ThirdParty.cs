@@ -53,7 +53,6 @@ namespace CefSharp
 
 namespace AutoUpdaterDotNET
 {
-    using System.Diagnostics;
     using System.Drawing;
     using System.Net;
     using System.Reflection;
@@ -147,17 +146,7 @@ namespace AutoUpdaterDotNET
                 if (form.ShowDialog() != DialogResult.OK)
                     return;
             }
-            try
-            {
-                // Mono's Process.Start cannot open a URL on Linux; xdg-open does.
-                Process.Start(Environment.OSVersion.Platform == PlatformID.Unix
-                    ? new ProcessStartInfo("xdg-open", "\"" + args.DownloadURL + "\"") { UseShellExecute = false }
-                    : new ProcessStartInfo(args.DownloadURL));
-            }
-            catch (Exception e)
-            {
-                CyleNia.Logging.TILogger.Error("Could not open " + args.DownloadURL, e);
-            }
+            CyleNia.Extensions.MenuItemExtensions.OpenUrl(args.DownloadURL);
             ApplicationExitEvent?.Invoke();
         }
     }
