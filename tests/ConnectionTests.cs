@@ -144,10 +144,11 @@ namespace EldeLio.Tests
                     mainForm = StartMainForm("DEMO", "wrong");
                     WaitForStatus(mainForm, "Wrong password");
                     PumpUntil(() => false, 1000);
+                    Assert.Equal(1, shown);
+                    Assert.Equal(Color.Red, Status(mainForm).ForeColor);
+                    // Still answering: the settings timer may ask for the login again while the window closes.
+                    Close(mainForm);
                 }
-                Assert.Equal(1, shown);
-                Assert.Equal(Color.Red, Status(mainForm).ForeColor);
-                Close(mainForm);
             });
         }
 
