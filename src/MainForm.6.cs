@@ -313,7 +313,7 @@ namespace EldeLio
 		/// Only the last replacement entry counts, and only when its name matches the current
 		/// connection. WebSocket takes precedence over HTTP, and TCP is the fallback. The new
 		/// factory is installed before the refresh, and the login is hard reset afterwards so the
-		/// session reconnects through it.
+		/// session reconnects through it; a replacement already in use changes nothing.
 		/// </summary>
 		private void GlobalSettingsReconnect() {
 			List<XmlNode> list = XmlHelper.Node(XmlHelper.Node(GuiEnvironment.GlobalSettings, "CONNECTION"), "CONNECTION_REPLACEMENT");
@@ -332,6 +332,9 @@ namespace EldeLio
 						XmlHelper.Property(xmlNode, "HOST_NAME", GuiEnvironment.DEFAULT_CONECCTION_HOST),
 						XmlHelper.Property(xmlNode, "PORT", GuiEnvironment.DEFAULT_CONECCTION_PORT));
 				}
+				// Already in use: the reset below would bring the same settings, and this, back again.
+				if (connectionFactory.Equals(_connectionMaster.ConnectionBase.ConnectionFactory))
+					return;
 				_connectionMaster.ConnectionBase.ConnectionFactory = connectionFactory;
 				_connectionHelper.UpdateConnection(name, connectionFactory);
 				RefreshConnection();

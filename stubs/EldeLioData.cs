@@ -259,10 +259,10 @@ namespace CyleNia.EldeLioData
     }
 
     /// <summary>
-    /// Logs in on every (re)connect once Username is set (changing the credentials logs in again) and
-    /// reports the account status and user notifications the service sends. The answer to new credentials
-    /// is always reported; a re-login after a reconnect, and a push, only when the status changed. Events
-    /// come on the connection thread.
+    /// Logs in on every (re)connect once Username is set, even to "" (changing the credentials logs in again),
+    /// and reports the account status and user notifications the service sends. The answer to new credentials
+    /// is always reported; a re-login after a reconnect, and a push, only when the status changed. A dropped
+    /// or reset link reports Please_Wait. Events come on the connection thread.
     /// </summary>
     public class LoginManager
     {
@@ -281,7 +281,7 @@ namespace CyleNia.EldeLioData
             _sendManager = sendManager;
             _loginTimer = new Timer(state => SendLogin());
             connection.Connected += SendLogin;
-            connection.Disconnected += () => AccountStatus = AccountStatus.Please_Wait;
+            connection.Disconnected += ReportPleaseWait;
             connection.PushReceived += OnPush;
         }
 
@@ -312,7 +312,7 @@ namespace CyleNia.EldeLioData
         public void HardReset()
         {
             Interlocked.Increment(ref _loginNumber);
-            AccountStatus = AccountStatus.Please_Wait;
+            ReportPleaseWait();
             _connection.Reconnect();
         }
 
@@ -330,7 +330,7 @@ namespace CyleNia.EldeLioData
 
         private void SendLogin()
         {
-            if (string.IsNullOrEmpty(_username))
+            if (_username == null)
             {
                 return;
             }
@@ -345,6 +345,17 @@ namespace CyleNia.EldeLioData
                     ReportAccountStatus(Encoding.UTF8.GetString(body), true);
                 }
             });
+        }
+
+        // The link is down or being reset: the program hears Please_Wait once, and the next login's answer again.
+        private void ReportPleaseWait()
+        {
+            AccountStatus = AccountStatus.Please_Wait;
+            if (_reported.HasValue && _reported != AccountStatus.Please_Wait)
+            {
+                _reported = AccountStatus.Please_Wait;
+                AccountStatusUpdate?.Invoke(this, new AccountStatusArgs { accountStatus = AccountStatus.Please_Wait });
+            }
         }
 
         private void OnPush(string type, string xml)

@@ -37,14 +37,22 @@ namespace CyleNia.EldeLioGUI
         }
     }
 
-    /// <summary>Timestamped lines in SupportUploadLog.txt in the temp folder; never throws.</summary>
+    /// <summary>
+    /// Timestamped lines in SupportUploadLog.txt in the data folder's robotlogs, where Send Files to Support
+    /// reads it (in the temp folder until the data folder is known); never throws.
+    /// </summary>
     public static class SupportUploadLogger
     {
         private static readonly object _lock = new object();
 
         public static string LogFile
         {
-            get { return Path.Combine(Path.GetTempPath(), "SupportUploadLog.txt"); }
+            get
+            {
+                string folder = string.IsNullOrEmpty(GuiEnvironment.DataDirectory) ? Path.GetTempPath() : Path.Combine(GuiEnvironment.DataDirectory, "robotlogs");
+                Directory.CreateDirectory(folder);
+                return Path.Combine(folder, "SupportUploadLog.txt");
+            }
         }
 
         public static void Log(string message)

@@ -29,6 +29,11 @@ namespace CyleNia.ServerConnection
 
         public Stream Connect() => Open(Host, Port);
 
+        /// <summary>Equal when they reach the same host and port.</summary>
+        public override bool Equals(object obj) => obj is TcpIpConnectionFactory other && other.Host == Host && other.Port == Port;
+
+        public override int GetHashCode() => (Host + ":" + Port).GetHashCode();
+
         internal static Stream Open(string host, int port)
         {
             var client = new TcpClient { NoDelay = true };
@@ -59,6 +64,10 @@ namespace CyleNia.ServerConnection
         public string Url { get; }
 
         public Stream Connect() => TcpIpConnectionFactory.Open(new Uri(Url).Host, new Uri(Url).Port);
+
+        public override bool Equals(object obj) => obj is HttpConnectionFactory other && other.Url == Url;
+
+        public override int GetHashCode() => (Url ?? "").GetHashCode();
     }
 
     /// <summary>Stands in for the WebSocket tunnel: the same frames over TCP to the URL's host and port.</summary>
@@ -72,6 +81,10 @@ namespace CyleNia.ServerConnection
         public string Url { get; }
 
         public Stream Connect() => TcpIpConnectionFactory.Open(new Uri(Url).Host, new Uri(Url).Port);
+
+        public override bool Equals(object obj) => obj is WebSocketConnectionFactory other && other.Url == Url;
+
+        public override int GetHashCode() => (Url ?? "").GetHashCode();
     }
 
     public class TalkWithServer

@@ -120,7 +120,7 @@ namespace EldeLio.Tests
                         return; // the settings timer asks again meanwhile
                     errors.Add(login.ErrorMessage);
                     if (errors.Count == 1)
-                        LogIn(form, "nobody", "x");
+                        LogIn(form, "", "x"); // an empty username is asked for like any other
                     else
                         LogIn(form, "DEMO", "DEMO");
                 }))
@@ -196,13 +196,21 @@ namespace EldeLio.Tests
         {
             RunOnUiThread(() =>
             {
+                GuiEnvironment.LimitAlertsMessageManager = null;
                 var mainForm = StartMainForm("DEMO", "DEMO");
                 WaitForStatus(mainForm, "Connected as DEMO");
+                Assert.True(PumpUntil(() => GuiEnvironment.LimitAlertsMessageManager?.IsListening == true));
                 LoginManager loginManager = Field<ConnectionMaster>(mainForm, "_connectionMaster").LoginManager;
                 int connections = Server.Connections;
+                var shown = new List<string>();
+                Status(mainForm).TextChanged += (s, e) => shown.Add(Status(mainForm).Text);
                 Menu(mainForm, "resetConnectionToolStripMenuItem").PerformClick();
                 Assert.True(PumpUntil(() => Server.Connections == connections + 1 && loginManager.AccountStatus == AccountStatus.Good));
-                Assert.Equal("Connected as DEMO", Status(mainForm).Text);
+                WaitForStatus(mainForm, "Connected as DEMO");
+                Assert.Equal(new[] { "Please wait...", "Connected as DEMO" }, shown.Distinct());
+                // The status handler listens for limit alerts again on the new connection.
+                Server.SendLimitAlert("DEMO", "alert", "<ALERT SYMBOL=\"IWM\" PRICE=\"201.5\"/>");
+                Assert.True(PumpUntil(() => Application.OpenForms.OfType<LimitAlertsForm>().Any(f => f.Box.Text.Contains("201.5"))));
                 Close(mainForm);
             });
         }
@@ -433,7 +441,15 @@ namespace EldeLio.Tests
                 var mainForm = StartMainForm("DEMO", "DEMO");
                 Control notifications = Field<Control>(mainForm, "_userNotificationsControl");
                 Assert.True(PumpUntil(() => notifications.Controls[0].Text == "3 unread, 1 to acknowledge, 2 read"));
-                Close(mainForm);
+                // Another user's own count: zero without a notifications file.
+                using (AnswerDialogs(form => form.Close()))
+                {
+                    LoginManager loginManager = Field<ConnectionMaster>(mainForm, "_connectionMaster").LoginManager;
+                    loginManager.Username = "alice";
+                    loginManager.Password = "alice1";
+                    Assert.True(PumpUntil(() => notifications.Controls[0].Text == "0 unread, 0 to acknowledge, 0 read"));
+                    Close(mainForm);
+                }
             });
         }
     }

@@ -315,9 +315,10 @@ namespace StandInServer
             session.Listening = false;
             session.StoredAlertsSent = false;
             Reply(session, id, Utf(AccountStatus(status, user, name)));
-            var notifications = status == "Good" ? LoadXml("users/" + name + "/notifications.xml") : null;
-            if (notifications != null)
+            if (loggedIn)
             {
+                // A user without a notifications file has none: every count is zero.
+                var notifications = LoadXml("users/" + name + "/notifications.xml") ?? Element("USER_NOTIFICATIONS", "READ", "0", "UNREAD", "0", "REQUIRES_ACK", "0");
                 Push(session, "user_notifications", Element("USER_NOTIFICATIONS", "USER_NAME", name,
                     "READ", notifications.GetAttribute("READ"), "UNREAD", notifications.GetAttribute("UNREAD"), "REQUIRES_ACK", notifications.GetAttribute("REQUIRES_ACK")).OuterXml);
             }
