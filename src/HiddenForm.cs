@@ -26,5 +26,14 @@ namespace EldeLio
         }
 
         protected override bool ShowWithoutActivation => true;
+
+        // Mono applies neither the opacity, the empty size nor the far-off position, so showing it would
+        // leave a box on screen: it gets its window and title but is never mapped.
+        protected override void SetVisibleCore(bool value)
+        {
+            if (!IsHandleCreated)
+                CreateHandle();
+            base.SetVisibleCore(false);
+        }
     }
 }

@@ -97,7 +97,7 @@ namespace EldeLio
     /// <summary>
     /// Lightspeed sign-in: the user's Lightspeed name and password authorize the request token
     /// held by oauth; the access token it yields is then checked with MainForm.requestCredentials,
-    /// which stores the credentials, and the program logs in. Closing the window without a
+    /// which stores the credentials, and the program logs in once the window has closed. Closing the window without a
     /// successful sign-in is an early exit.
     /// </summary>
     public class LightSpeedLogin : Form
@@ -142,12 +142,21 @@ namespace EldeLio
             {
                 _earlyExit = false;
                 DialogResult = DialogResult.OK;
-                _main.LoginToEldeLio();
             }
             else
             {
                 _status.Text = _badLogin;
             }
+        }
+
+        // The program logs in once the window has closed: under Mono an Application.Exit from inside the
+        // window's loop (the unsigned-agreements path) would close the windows but not end the program.
+        public new DialogResult ShowDialog()
+        {
+            DialogResult result = base.ShowDialog();
+            if (!_earlyExit)
+                _main.LoginToEldeLio();
+            return result;
         }
 
         public bool didEarlyExit()

@@ -101,7 +101,8 @@ namespace EldeLio
 
         private void LoadSettings()
         {
-            _connections.SelectedItem = _connections.Items.Cast<ConnectionFactoryWrapper>().FirstOrDefault(c => c.ToString() == _settings.ConnectionName);
+            // The connection in use, saved or not (a first run has none saved).
+            _connections.SelectedItem = _connections.Items.Cast<ConnectionFactoryWrapper>().FirstOrDefault(c => c.Factory == _connectionMaster.ConnectionBase.ConnectionFactory);
             _surfing.Checked = _settings.SurfingEnabled;
             _betaUpgrades.Checked = _settings.ShowBetaUpgrades;
             _csvLogger.Checked = _settings.CSVLogger;
@@ -203,7 +204,7 @@ namespace EldeLio
 
         private void Apply()
         {
-            if (_connections.SelectedItem is ConnectionFactoryWrapper connection && connection.ToString() != _settings.ConnectionName)
+            if (_connections.SelectedItem is ConnectionFactoryWrapper connection && connection.Factory != _connectionMaster.ConnectionBase.ConnectionFactory)
             {
                 // Saved for the next start, and made the factory of the next connection made now.
                 _connectionHelper.SaveConnection(connection.ToString());

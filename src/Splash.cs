@@ -1,4 +1,5 @@
 using System.Drawing;
+using System.Linq;
 using System.Windows.Forms;
 
 using CyleNia.XML;
@@ -7,8 +8,8 @@ namespace EldeLio
 {
     /// <summary>
     /// The start-up splash: a small borderless window showing SPLASH_SCREEN/@TEXT, closed by a
-    /// click, by Cancel, or after SPLASH_SCREEN/@SECONDS (default 3). Without a text nothing is
-    /// shown.
+    /// click, by Cancel, when a dialog opens, or after SPLASH_SCREEN/@SECONDS (default 3). Without
+    /// a text nothing is shown.
     /// </summary>
     public static class Splash
     {
@@ -40,9 +41,15 @@ namespace EldeLio
             form.Controls.Add(label);
             label.Click += (s, e) => Cancel();
 
-            Timer timer = new Timer { Interval = 1000 * System.Math.Max(1, XmlHelper.Property(splashNode, "SECONDS", 3)) };
-            timer.Tick += (s, e) => Cancel();
-            form.FormClosed += (s, e) => timer.Dispose();
+            System.DateTime end = System.DateTime.Now.AddSeconds(System.Math.Max(1, XmlHelper.Property(splashNode, "SECONDS", 3)));
+            Timer timer = new Timer { Interval = 100 };
+            // A dialog, the login window above all, is never covered: the splash makes way for it.
+            timer.Tick += (s, e) =>
+            {
+                if (System.DateTime.Now >= end || Application.OpenForms.Cast<Form>().Any(f => f.Modal && f.Visible))
+                    Cancel();
+            };
+            form.Disposed += (s, e) => timer.Dispose();
             _form = form;
             form.Show();
             timer.Start();
@@ -52,8 +59,9 @@ namespace EldeLio
         {
             Form form = _form;
             _form = null;
+            // Disposed, not closed: under Mono, Close is ignored while a modal dialog is open.
             if (form != null && !form.IsDisposed)
-                form.Close();
+                form.Dispose();
         }
     }
 }

@@ -135,10 +135,24 @@ namespace CyleNia.EldeLioGUI
                 GuiEnvironment.FontSettings = saved;
         }
 
+        // The menus and the top bar take the font too (a tool strip keeps its own); the window keeps its
+        // size, which the form's auto scaling would change with the font.
         public void selectTheFont()
         {
-            if (GuiEnvironment.FontSettings != null)
-                _owner.Font = GuiEnvironment.FontSettings;
+            if (GuiEnvironment.FontSettings == null)
+                return;
+            Size size = _owner.Size;
+            _owner.Font = GuiEnvironment.FontSettings;
+            MenuStrip menus = _owner.MainMenuStrip;
+            if (menus != null)
+            {
+                menus.Font = GuiEnvironment.FontSettings;
+                // An item given a font of its own (a bold one) keeps its style.
+                foreach (ToolStripItem item in menus.Items)
+                    item.Font = new Font(GuiEnvironment.FontSettings, item.Font.Style);
+                menus.PerformLayout();
+            }
+            _owner.Size = size;
         }
     }
 

@@ -418,11 +418,18 @@ namespace CyleNia.EldeLioGUI
         public IndexPanel(string symbol)
         {
             _symbol = symbol;
-            Label label = new Label { Text = symbol, AutoSize = true, Dock = DockStyle.Fill };
+            // As wide as its symbol in the current font, so the top bar places each one whole.
+            Label label = new Label { Text = symbol, AutoSize = true };
             label.Click += (s, e) => OnClick(e);
             label.MouseDoubleClick += (s, e) => OnMouseDoubleClick(e);
             Controls.Add(label);
-            Size = new Size(60, 20);
+            Size = label.PreferredSize;
+        }
+
+        protected override void OnFontChanged(EventArgs e)
+        {
+            base.OnFontChanged(e);
+            Size = Controls[0].PreferredSize;
         }
 
         public string GetSymbol()

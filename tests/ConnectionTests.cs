@@ -108,6 +108,7 @@ namespace EldeLio.Tests
             RunOnUiThread(() =>
             {
                 var errors = new List<string>();
+                bool covered = false;
                 DateTime firstShown = DateTime.MaxValue;
                 int settingsBefore = GuiEnvironment.GlobalSettings.Count;
                 MainForm mainForm;
@@ -119,6 +120,7 @@ namespace EldeLio.Tests
                     if (DateTime.Now < firstShown.AddSeconds(2.5))
                         return; // the settings timer asks again meanwhile
                     errors.Add(login.ErrorMessage);
+                    covered |= Application.OpenForms.Cast<Form>().Any(f => f.TopMost && f.Visible); // the splash, say
                     if (errors.Count == 1)
                         LogIn(form, "", "x"); // an empty username is asked for like any other
                     else
@@ -129,6 +131,7 @@ namespace EldeLio.Tests
                     WaitForStatus(mainForm, "Connected as DEMO");
                 }
                 Assert.Equal(new[] { "Wrong password", "Unknown user name" }, errors);
+                Assert.False(covered);
                 Assert.True(PumpUntil(() => GuiEnvironment.GlobalSettings.Count > settingsBefore));
                 PumpUntil(() => false, 500);
                 Assert.InRange(GuiEnvironment.GlobalSettings.Count - settingsBefore, 1, 2);

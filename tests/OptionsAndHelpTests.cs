@@ -106,6 +106,7 @@ namespace EldeLio.Tests
                 RunOnUiThread(() =>
                 {
                     var mainForm = Start();
+                    var size = mainForm.Size;
                     var chart = new Charts("SPY");
                     chart.Show();
                     string fontName = null;
@@ -131,6 +132,9 @@ namespace EldeLio.Tests
                     Assert.Same(SmallConfigWindowWrapper.Factory, ConfigWindowWrapper.DefaultFactory);
                     Assert.True(Field<FormSnapper>(mainForm, "formSnapper1").Enabled);
                     Assert.Equal(fontName, mainForm.Font.Name);
+                    // The menus and the top bar follow the font, and the window keeps its size.
+                    Assert.All(mainForm.MainMenuStrip.Items.Cast<ToolStripItem>(), item => Assert.Equal(fontName, item.Font.Name));
+                    Assert.Equal(size, mainForm.Size);
                     Assert.Equal(250m, chart.DefaultTradeSize);
                     // A change made in a chart is saved and shown in Options, not synced back to the charts.
                     GuiEnvironment.OnDefaultTradeSizeUpdated(300m, "Shares", "Charts");
@@ -201,14 +205,17 @@ namespace EldeLio.Tests
                     {
                         var mainForm = Start();
                         string[] listed = null;
+                        string selected = null;
                         Options(mainForm, form =>
                         {
                             var list = Find<ListBox>(form, "connections");
                             listed = list.Items.Cast<object>().Select(i => i.ToString()).ToArray();
+                            selected = list.SelectedItem?.ToString();
                             list.SelectedIndex = 1;
                             Click(form, "OK");
                         });
                         Assert.Equal(new[] { "Primary", "Backup" }, listed);
+                        Assert.Equal("Primary", selected); // in use, though none is saved yet
                         Assert.Equal("Backup", Saved().ConnectionName);
                         Assert.True(usesBackup(mainForm));
                     });
@@ -420,7 +427,7 @@ namespace EldeLio.Tests
         {
             LightspeedMode(() =>
             {
-                string badLogin = null;
+                string badLogin = null, agreementsAtLogIn = null;
                 MainForm mainForm;
                 using (AnswerDialogs(form =>
                 {
@@ -428,10 +435,15 @@ namespace EldeLio.Tests
                     Find<TextBox>(form, "userName").Text = "DEMO";
                     Find<TextBox>(form, "password").Text = badLogin == null ? "wrong" : "DEMO";
                     Click(form, "Log In");
+                    if (badLogin != null)
+                        agreementsAtLogIn = Saved().ExchangeAgreements;
                     badLogin = badLogin ?? Find<Label>(form, "status").Text;
                 }))
                     mainForm = StartMainForm();
                 Assert.Equal("Lightspeed login failed", badLogin);
+                // Logged in, and the agreements checked, only once the window has closed: an exit from inside
+                // its loop would not end the program under Mono.
+                Assert.Equal("", agreementsAtLogIn);
                 Assert.Equal("DEMO", Saved().LightspeedUserName);
                 Assert.NotEqual("", Saved().LightspeedAccessToken);
                 Assert.Equal("1", Saved().ExchangeAgreements);
