@@ -147,12 +147,21 @@ namespace CyleNia.EldeLioGUI
             if (menus != null)
             {
                 menus.Font = GuiEnvironment.FontSettings;
-                // An item given a font of its own (a bold one) keeps its style.
-                foreach (ToolStripItem item in menus.Items)
-                    item.Font = new Font(GuiEnvironment.FontSettings, item.Font.Style);
+                SetFont(menus.Items);
                 menus.PerformLayout();
             }
             _owner.Size = size;
+        }
+
+        // Items given a font of their own keep only its style (a bold one stays bold).
+        private static void SetFont(ToolStripItemCollection items)
+        {
+            foreach (ToolStripItem item in items)
+            {
+                item.Font = new Font(GuiEnvironment.FontSettings, item.Font.Style);
+                if (item is ToolStripDropDownItem menu)
+                    SetFont(menu.DropDownItems);
+            }
         }
     }
 
