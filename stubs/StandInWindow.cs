@@ -32,6 +32,11 @@ namespace CyleNia.EldeLioGUI
             Box.ContextMenuStrip = new ContextMenuStrip();
             Box.ContextMenuStrip.Items.Add(pin);
             Box.ContextMenuStrip.Opening += (s, e) => pin.Checked = Pinned;
+            // Under Mono a text box shows its own Cut/Copy/Paste menu whatever strip it is given: it gets an
+            // empty menu instead, and a right click anywhere on the window opens the window's items.
+            Box.ContextMenu = new ContextMenu();
+            Box.MouseUp += (s, e) => { if (e.Button == MouseButtons.Right) Box.ContextMenuStrip.Show(Box, e.Location); };
+            ContextMenuStrip = Box.ContextMenuStrip;
         }
 
         public TextBox Box { get; }

@@ -664,10 +664,20 @@ namespace CyleNia.EldeLioGUI.RealTimeStockRace
 
     public class RaceLauncherForm : StandInWindow
     {
+        // OK imports the race of a cloud link; New Race closes the launcher and starts a new race through the
+        // program's own delegate: the race config window, then the race window with the default sort.
         public RaceLauncherForm(IConnectionMaster connectionMaster) : base("Real-Time Stock Race: cloud link", "")
         {
             Box.ReadOnly = false;
-            AddButtons(true);
+            Button newRace = new Button { Name = "newRace", Text = "New Race", DialogResult = DialogResult.Ignore };
+            AddButtons(true).Parent.Controls.Add(newRace);
+            FormClosed += (s, e) =>
+            {
+                if (DialogResult != DialogResult.Ignore)
+                    return;
+                Hide();
+                GuiEnvironment.OpenRealTimeStockRace?.Invoke(true, true, false, null, TopListSortType.None, null, null, Owner);
+            };
         }
 
         public string CloudLink

@@ -318,7 +318,16 @@ namespace EldeLio.Tests
             {
                 MainForm mainForm = Start();
                 StandInWindow alert = Open("ALERT_WINDOW", "unpinned");
-                StandInWindow chart = Open("CHART", "pinned", pinned: true);
+                StandInWindow chart = Open("CHART", "pinned");
+                // Pinned by hand: a right click on the window offers its items (not Mono's own Cut/Copy/Paste).
+                AppHarness.PumpUntil(() => false, 300);
+                // Escape, later, ends a menu that would block the run.
+                var clicker = System.Diagnostics.Process.Start("sh", "-c \"xdotool mousemove " + (chart.Left + 150) + " " + (chart.Top + 100) + " click 3; sleep 3; xdotool key Escape\"");
+                Assert.True(AppHarness.PumpUntil(() => chart.Box.ContextMenuStrip.Visible, 2000));
+                clicker.Kill();
+                chart.Box.ContextMenuStrip.Items.Cast<ToolStripItem>().Single(i => i.Text == "Pinned").PerformClick();
+                chart.Box.ContextMenuStrip.Close();
+                Assert.True(chart.Pinned);
                 StandInWindow topList = Open("TOP_LIST_WINDOW", "unpinned");
                 var clearable = new ClearableForm { Text = "Clearable" };
                 clearable.Show();

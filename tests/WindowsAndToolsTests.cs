@@ -255,6 +255,16 @@ namespace EldeLio.Tests
                     RealTimeStockRaceForm race = Open<RealTimeStockRaceForm>().Single();
                     Assert.Equal("Count=6", race.Config);
                     Assert.Equal("Sort: Losers Price Volume", Shown(race, "sort"));
+                    race.Close();
+                    // The launcher's New Race goes the same way, with the default sort.
+                    using (Answer(form =>
+                    {
+                        if (form is RaceLauncherForm)
+                            ((Button)form.Controls.Find("newRace", true).Single()).PerformClick();
+                        return form is RaceLauncherForm;
+                    }))
+                        Click(mainForm, "newRealTimeStockRaceToolStripMenuItem");
+                    Assert.Equal("Sort: None Price Volume", Shown(Open<RealTimeStockRaceForm>().Single(), "sort"));
                 }
             }, file: "DEFAULT_REAL_TIME_STOCK_RACE.WTI",
                 window: "<WINDOW FORM_TYPE=\"REAL_TIME_STOCK_RACE\" CONFIG=\"Count=5\" INITIAL_SORTON_COLUMN_WIRENAME=\"Price\" INITIAL_BASEDON_COLUMN_WIRENAME=\"Volume\"/>");
