@@ -1,8 +1,10 @@
 // Stand-in for the maker's small GUI helpers (CyleNia.EldeLioGUI: MiscHelper, SupportUploadLogger, FileNameMethod, TwitterHelper).
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Text;
 using System.Windows.Forms;
 
 namespace CyleNia.EldeLioGUI
@@ -38,20 +40,23 @@ namespace CyleNia.EldeLioGUI
     }
 
     /// <summary>
-    /// Timestamped lines in SupportUploadLog.txt in the data folder's robotlogs, where Send Files to Support
-    /// reads it (in the temp folder until the data folder is known); never throws.
+    /// Timestamped lines in this run's own SupportUploadLog_<start>_<process>.txt in the data folder's robotlogs,
+    /// where Send Files to Support takes the newest three; lines logged before the data folder is known are
+    /// kept until it is, so the file begins with the run's first line. Never throws.
     /// </summary>
     public static class SupportUploadLogger
     {
         private static readonly object _lock = new object();
+        private static readonly StringBuilder _pending = new StringBuilder();
+        private static readonly string _fileName = "SupportUploadLog_" + DateTime.Now.ToString("yyyyMMdd_HHmmss") + "_" + Process.GetCurrentProcess().Id + ".txt";
 
         public static string LogFile
         {
             get
             {
-                string folder = string.IsNullOrEmpty(GuiEnvironment.DataDirectory) ? Path.GetTempPath() : Path.Combine(GuiEnvironment.DataDirectory, "robotlogs");
+                string folder = Path.Combine(GuiEnvironment.DataDirectory, "robotlogs");
                 Directory.CreateDirectory(folder);
-                return Path.Combine(folder, "SupportUploadLog.txt");
+                return Path.Combine(folder, _fileName);
             }
         }
 
@@ -70,7 +75,13 @@ namespace CyleNia.EldeLioGUI
             try
             {
                 lock (_lock)
-                    File.AppendAllText(LogFile, DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + " " + text + Environment.NewLine);
+                {
+                    _pending.Append(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + " " + text + Environment.NewLine);
+                    if (string.IsNullOrEmpty(GuiEnvironment.DataDirectory))
+                        return;
+                    File.AppendAllText(LogFile, _pending.ToString());
+                    _pending.Clear();
+                }
             }
             catch
             {

@@ -135,13 +135,13 @@ namespace CyleNia.EldeLioGUI
                 GuiEnvironment.FontSettings = saved;
         }
 
-        // The menus and the top bar take the font too (a tool strip keeps its own); the window keeps its
-        // size, which the form's auto scaling would change with the font.
+        // The menus and the top bar take the font too (a tool strip keeps its own); the window and the menu
+        // strip keep their size, which the form's auto scaling would change with each font, step upon step.
         public void selectTheFont()
         {
             if (GuiEnvironment.FontSettings == null)
                 return;
-            Size size = _owner.Size;
+            _owner.AutoScaleMode = AutoScaleMode.None;
             _owner.Font = GuiEnvironment.FontSettings;
             MenuStrip menus = _owner.MainMenuStrip;
             if (menus != null)
@@ -150,7 +150,6 @@ namespace CyleNia.EldeLioGUI
                 SetFont(menus.Items);
                 menus.PerformLayout();
             }
-            _owner.Size = size;
         }
 
         // Items given a font of their own keep only its style (a bold one stays bold).

@@ -71,7 +71,7 @@ namespace CyleNia.EldeLioGUI
 
         /// <summary>
         /// Appends WINDOW with FORM_TYPE, the normal bounds (Top, Left, Height, Width), WindowState,
-        /// Pinned and CONFIG; a window that is closed, hidden or has no FORM_TYPE adds nothing.
+        /// Pinned, CONFIG and the kind's own properties; a window that is closed, hidden or has no FORM_TYPE adds nothing.
         /// </summary>
         public void SaveLayout(XmlNode parent)
         {
@@ -87,6 +87,12 @@ namespace CyleNia.EldeLioGUI
             XmlHelper.SetProperty(node, "WindowState", WindowState);
             XmlHelper.SetProperty(node, "Pinned", Pinned);
             XmlHelper.SetProperty(node, "CONFIG", Config);
+            SaveProperties(node);
+        }
+
+        // A window kind's own properties, beside the common ones, that its layout rule reads back.
+        protected virtual void SaveProperties(XmlNode node)
+        {
         }
 
         /// <summary>

@@ -643,11 +643,17 @@ namespace CyleNia.EldeLioGUI.RealTimeStockRace
 {
     public class RealTimeStockRaceForm : StandInWindow, ISaveLayout
     {
+        private readonly TopListSortType? _sortType;
+        private readonly string _sortOnWireName, _basedOnWireName;
+
         // Shows the config, and below it the initial sort: type, column sorted on, column it is based on.
         public RealTimeStockRaceForm(IConnectionMaster connectionMaster, string config, object symbols, object parent, object layout,
             TopListSortType? sortType, string sortOnWireName, string basedOnWireName)
             : base("Real-Time Stock Race", config)
         {
+            _sortType = sortType;
+            _sortOnWireName = sortOnWireName;
+            _basedOnWireName = basedOnWireName;
             Controls.Add(new Label { Name = "sort", Dock = DockStyle.Bottom, Height = 20, Text = "Sort: " + sortType + " " + sortOnWireName + " " + basedOnWireName });
         }
 
@@ -659,6 +665,17 @@ namespace CyleNia.EldeLioGUI.RealTimeStockRace
                 new RealTimeStockRaceForm(MainDockForm.ConnectionMaster, XmlHelper.Property(node, "CONFIG", ""), null, null, null, sorted ? sortType : (TopListSortType?)null,
                     XmlHelper.Property(node, "INITIAL_SORTON_COLUMN_WIRENAME", ""), XmlHelper.Property(node, "INITIAL_BASEDON_COLUMN_WIRENAME", "")).RestoreLayout(node, a, b, c, d, e, f);
             });
+        }
+
+        // The initial sort, saved as the layout rule above reads it; a part not given is left out.
+        protected override void SaveProperties(XmlNode node)
+        {
+            if (_sortType.HasValue)
+                XmlHelper.SetProperty(node, "INITIAL_SORTTYPE", _sortType);
+            if (!string.IsNullOrEmpty(_sortOnWireName))
+                XmlHelper.SetProperty(node, "INITIAL_SORTON_COLUMN_WIRENAME", _sortOnWireName);
+            if (!string.IsNullOrEmpty(_basedOnWireName))
+                XmlHelper.SetProperty(node, "INITIAL_BASEDON_COLUMN_WIRENAME", _basedOnWireName);
         }
     }
 
@@ -732,7 +749,8 @@ namespace CyleNia.EldeLioGUI.UserNotifications
         {
             _connectionMaster = connectionMaster;
             Controls.Add(_label);
-            Size = new Size(160, 20);
+            // Wide enough for the whole text (two-digit counts), since the top bar fixes its column to this width.
+            Size = new Size(TextRenderer.MeasureText("00 unread, 00 to acknowledge, 00 read", Font).Width, 20);
         }
 
         public string UserName { get; set; }

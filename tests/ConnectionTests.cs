@@ -444,6 +444,7 @@ namespace EldeLio.Tests
                 var mainForm = StartMainForm("DEMO", "DEMO");
                 Control notifications = Field<Control>(mainForm, "_userNotificationsControl");
                 Assert.True(PumpUntil(() => notifications.Controls[0].Text == "3 unread, 1 to acknowledge, 2 read"));
+                Assert.True(notifications.Width >= notifications.Controls[0].PreferredSize.Width);
                 // Another user's own count: zero without a notifications file.
                 using (AnswerDialogs(form => form.Close()))
                 {

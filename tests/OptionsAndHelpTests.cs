@@ -293,7 +293,7 @@ namespace EldeLio.Tests
                 var kept = new DirectoryInfo(Path.Combine(ServerData, "uploads")).GetFiles("*_DEMO_" + zip.Name).Single();
                 Assert.Equal(File.ReadAllBytes(zip.FullName), File.ReadAllBytes(kept.FullName));
                 using (var archive = new System.IO.Compression.ZipArchive(kept.OpenRead()))
-                    Assert.Contains(archive.Entries, entry => entry.Name == "SupportUploadLog.txt");
+                    Assert.Contains(archive.Entries, entry => entry.Name == Path.GetFileName(SupportUploadLogger.LogFile));
                 Assert.Equal(new[] { "Success Sending Files to Support", "Thank you. Support received " + zip.Name + " (" + zip.Length + " bytes)." }, result);
                 // An unreachable endpoint.
                 var endpoint = (XmlElement)(XmlNode)CyleNia.XML.XmlHelper.Node(CyleNia.XML.XmlHelper.Node(GuiEnvironment.GlobalSettings, "SUPPORT_UPLOAD"), "SUPPORT_UPLOAD_ENDPOINT");
@@ -550,8 +550,9 @@ namespace EldeLio.Tests
                 var window = Window("^EldeLioChildFlags \\[Dev Mode");
                 Assert.NotNull(window);
                 Assert.True(SpinWait.SpinUntil(() => Output("import", "-window " + window + " -crop 600x1+0+8 txt:-").Contains("MistyRose"), 15000));
-                // Logged in the temp folder until the data folder is known, then in its robotlogs.
-                var log = File.ReadAllText(Path.Combine(dir, "tmp", "SupportUploadLog.txt")) + File.ReadAllText(Path.Combine(dir, "home", "EldeLioChildFlags", "robotlogs", "SupportUploadLog.txt"));
+                // The run's own log in the data folder's robotlogs, from its first line on.
+                var log = File.ReadAllText(Directory.GetFiles(Path.Combine(dir, "home", "EldeLioChildFlags", "robotlogs"), "SupportUploadLog_*.txt").Single());
+                Assert.EndsWith("Program.Main — creating MainForm...", log.Split('\n')[0].TrimEnd());
                 Assert.Contains("InitializeChromium (DisableGPU=True, Disabled=True)", log);
                 Assert.Contains("flag detected: CEFSHARP_VERBOSELOGGING", log);
                 Assert.Contains("flag detected: CEFSHARP_CLEAN", log);

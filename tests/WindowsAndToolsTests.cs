@@ -6,6 +6,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
+using System.Xml;
 using CyleNia.EldeLioData;
 using CyleNia.EldeLioGUI;
 using CyleNia.EldeLioGUI.AIAssistant;
@@ -231,7 +232,7 @@ namespace EldeLio.Tests
         public void RaceLauncherRestoresTheCloudLayoutAndTheRaceWindowGoesThroughTheConfigWindowWithTheDefaultSort()
         {
             Directory.CreateDirectory(Cloud);
-            File.WriteAllText(Path.Combine(Cloud, "race01.xml"), "<LAYOUT><WINDOW FORM_TYPE=\"REAL_TIME_STOCK_RACE\" CONFIG=\"Count=7\" INITIAL_SORTTYPE=\"Gainers\"/></LAYOUT>");
+            File.WriteAllText(Path.Combine(Cloud, "race01.xml"), "<LAYOUT><WINDOW FORM_TYPE=\"REAL_TIME_STOCK_RACE\" CONFIG=\"Count=7\" INITIAL_SORTTYPE=\"Gainers\" INITIAL_SORTON_COLUMN_WIRENAME=\"Gap\" INITIAL_BASEDON_COLUMN_WIRENAME=\"Price\"/></LAYOUT>");
             Run(mainForm =>
             {
                 string link = Link("race01"), reported = null;
@@ -240,7 +241,12 @@ namespace EldeLio.Tests
                     Click(mainForm, "newRealTimeStockRaceToolStripMenuItem");
                     Assert.True(PumpUntil(() => Open<RealTimeStockRaceForm>().Length == 1));
                     Assert.Equal("Count=7", Open<RealTimeStockRaceForm>()[0].Config);
-                    Assert.StartsWith("Sort: Gainers", Shown(Open<RealTimeStockRaceForm>()[0], "sort"));
+                    Assert.Equal("Sort: Gainers Gap Price", Shown(Open<RealTimeStockRaceForm>()[0], "sort"));
+                    // Saved and loaded again, the race keeps its sort.
+                    XmlNode layout = LayoutManager.Instance().SaveAll();
+                    Open<RealTimeStockRaceForm>()[0].Close();
+                    LayoutManager.Instance().Restore(layout, false, false, false, "", "");
+                    Assert.Equal("Sort: Gainers Gap Price", Shown(Open<RealTimeStockRaceForm>().Single(), "sort"));
                     link = "";
                     Click(mainForm, "newRealTimeStockRaceToolStripMenuItem");
                     Assert.Equal("No cloud link specified.", reported);
@@ -329,6 +335,9 @@ namespace EldeLio.Tests
                 Click(mainForm, "fontToolStripMenuItem1");
                 Assert.Equal(GuiEnvironment.DEFAULT_FONTSIZE, GuiEnvironment.symbolListForm.Font.SizeInPoints);
                 Assert.Equal(GuiEnvironment.DEFAULT_FONTSIZE, mainForm.Font.SizeInPoints);
+                // The top bar as at start: the notifications row below the menus is whole.
+                Control notifications = Field<Control>(mainForm, "_userNotificationsControl");
+                Assert.True(notifications.Height >= notifications.Controls[0].PreferredSize.Height);
 
                 Menu(mainForm, "languageToolStripMenuItem").DropDown.Items.OfType<ToolStripMenuItem>().Single(item => item.Text == "Español").PerformClick();
                 Assert.Equal("es", GuiEnvironment.CultureManager.Current.TwoLetterISOLanguageName);
