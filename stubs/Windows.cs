@@ -750,7 +750,7 @@ namespace CyleNia.EldeLioGUI.UserNotifications
             _connectionMaster = connectionMaster;
             Controls.Add(_label);
             // Wide enough for the whole text (two-digit counts), since the top bar fixes its column to this width.
-            Size = new Size(TextRenderer.MeasureText("00 unread, 00 to acknowledge, 00 read", Font).Width, 20);
+            Size = new Size(TextRenderer.MeasureText(Counts(99, 99, 99), Font).Width, 20);
         }
 
         public string UserName { get; set; }
@@ -762,7 +762,12 @@ namespace CyleNia.EldeLioGUI.UserNotifications
 
         public void DisplayNotificationCount(int read, int unread, int requiresAcknowledgement)
         {
-            _label.Text = unread + " unread, " + requiresAcknowledgement + " to acknowledge, " + read + " read";
+            _label.Text = Counts(read, unread, requiresAcknowledgement);
+        }
+
+        private static string Counts(int read, int unread, int requiresAcknowledgement)
+        {
+            return unread + " unread, " + requiresAcknowledgement + " to acknowledge, " + read + " read";
         }
     }
 
