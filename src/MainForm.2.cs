@@ -540,10 +540,10 @@ namespace EldeLio
                 _globalSettingsTimer.Dispose();
                 _globalSettingsTimer = null;
 
-                // The fallback loads the default layout only when the countdown is used up and the
-                // user is logged in. The flag is set before loading so that a late server response
-                // will not load the layout a second time.
-                if (_maxGlobalSettingsTimerSeconds <= 0 &&
+                // The fallback loads the default layout only when the countdown is used up, the
+                // user is logged in and no response has loaded it yet. The flag is set before
+                // loading so that a late server response will not load the layout a second time.
+                if (_maxGlobalSettingsTimerSeconds <= 0 && !_loadedDefaultLayoutAfterReceivingGlobalSettings &&
                     _connectionMaster.LoginManager.AccountStatus == AccountStatus.LoggedIn)
                 {
                     TILogger.Warning("Global Settings from server not received timeout.", "", "", null);
@@ -578,7 +578,7 @@ namespace EldeLio
             else
             {
                 _robotAuthorizationTimer.Stop();
-                _robotAuthorizationTimer.Tick -= webBrowserTimer_Tick;
+                _robotAuthorizationTimer.Tick -= RobotAuthorization_Tick;
                 _robotAuthorizationTimer.Dispose();
                 _robotAuthorizationTimer = null;
             }

@@ -272,7 +272,11 @@ namespace EldeLio
                 newStream.Write(postDataBytes, 0, postDataBytes.Length);
                 newStream.Close();
 
-                result = new System.IO.StreamReader(((System.Net.HttpWebResponse)myRequest.GetResponse()).GetResponseStream()).ReadToEnd();
+                using (System.Net.HttpWebResponse response = (System.Net.HttpWebResponse)myRequest.GetResponse())
+                using (System.IO.StreamReader reader = new System.IO.StreamReader(response.GetResponseStream()))
+                {
+                    result = reader.ReadToEnd();
+                }
 
                 if (result.Contains("Invalid") || result == "")
                     fullLogin = false;
@@ -292,7 +296,7 @@ namespace EldeLio
                     _userConfigSettings.LightspeedUserName = _lsUsername;
                     _userConfigSettings.LightspeedPassword = _lsPassword;
                     _userConfigSettings.LightspeedAccessToken = _lightSpeedAccessToken;
-                    _userConfigSettings.LightspeedAccessTokenSecret = _oAuth.TokenSecret;
+                    _userConfigSettings.LightspeedAccessTokenSecret = _lightSpeedAccessTokenSecret;
                     _userConfigSettings.Save();
 
                     fullLogin = true;
@@ -302,7 +306,7 @@ namespace EldeLio
             }
             catch (Exception exc)
             {
-                string error = exc.ToString();
+                SupportUploadLogger.LogError("MainForm.requestCredentials — credentials request failed", exc);
             }
 
             return fullLogin;
@@ -326,7 +330,7 @@ namespace EldeLio
         {
 
             string user = getLightSpeedUserName();
-            string checkQueryExchange = EXCHANGES + "?username=" + user;
+            string checkQueryExchange = EXCHANGES + "?username=" + Uri.EscapeDataString(user ?? "");
             string result = "0";
 
             //Prepare web request...
@@ -336,7 +340,11 @@ namespace EldeLio
                 myRequestExchanges.ProtocolVersion = System.Net.HttpVersion.Version10;
                 System.Net.ServicePointManager.Expect100Continue = false;
                 myRequestExchanges.Method = "GET";
-                result = new System.IO.StreamReader(((System.Net.HttpWebResponse)myRequestExchanges.GetResponse()).GetResponseStream()).ReadToEnd();
+                using (System.Net.HttpWebResponse response = (System.Net.HttpWebResponse)myRequestExchanges.GetResponse())
+                using (System.IO.StreamReader reader = new System.IO.StreamReader(response.GetResponseStream()))
+                {
+                    result = reader.ReadToEnd();
+                }
             }
             catch
             {
@@ -345,7 +353,7 @@ namespace EldeLio
 
             if (result == "0" || result == "")
             {
-                string exchangeUrl = XmlHelper.Property(XmlHelper.Node(_appConfig, "EXCHANGE_AGREEMENTS"), "ACTION", "") + user;
+                string exchangeUrl = XmlHelper.Property(XmlHelper.Node(_appConfig, "EXCHANGE_AGREEMENTS"), "ACTION", "") + Uri.EscapeDataString(user ?? "");
 
                 if (_exchangePageFiredOnce == false)
                 {

@@ -429,13 +429,13 @@ namespace EldeLio
 				string white_label = XmlHelper.Property(xml, "white_label", "");
 				if (white_label.Equals("SPC")) {
 					GuiEnvironment.SPC = true;
-					Text = Text + " Sponsored by Northwind Brokerage";
+					if (!Text.EndsWith(" Sponsored by Northwind Brokerage")) Text = Text + " Sponsored by Northwind Brokerage";
 				} else if (white_label.Equals("Mibevio")) {
 					GuiEnvironment.MIBEVIO = true;
-					Text = Text + " Sponsored by Contoso Markets";
+					if (!Text.EndsWith(" Sponsored by Contoso Markets")) Text = Text + " Sponsored by Contoso Markets";
 				} else if (white_label.Equals("QuadaRo")) {
 					GuiEnvironment.QUADARO = true;
-					Text = Text + " Sponsored by Fabrikam Brokers";
+					if (!Text.EndsWith(" Sponsored by Fabrikam Brokers")) Text = Text + " Sponsored by Fabrikam Brokers";
 				}
 				// Services come as numbered pairs, service0/authorized0 through service(count-1).
 				// A callback fires only when a service's state differs from its previous value,

@@ -40,57 +40,9 @@ namespace EldeLio
             //so that even if the user cancels the close, an in-progress load is aborted.
             _raceCloudLinkLoadAborted = true;
 
-            if (_holidayTimer != null)
-            {
-                _holidayTimer.Stop();
-                _holidayTimer.Tick -= _holidayTimer_Tick;
-                _holidayTimer.Dispose();
-            }
-
             if (_backupTimer != null)
             {
                 _backupTimer.Stop();
-            }
-
-            SaveUserConfigSettings();
-
-            if (GuiEnvironment.symbolListForm != null)
-            {
-                GuiEnvironment.symbolListForm.OnSymbolListFormCloseMinimized -= SymbolListFormClosedMinimized;
-            }
-
-            if (ChromiumBrowserExtension.IsValidWebBrowser(_webBrowser))
-            {
-                try
-                {
-                    Controls.Remove(_webBrowser);
-                    _webBrowser.Stop();
-                    _webBrowser.IsBrowserInitializedChanged -= OnIsBrowserInitializedChanged;
-                    BrowserManager.RequestBrowserDisposal(_webBrowser);
-                }
-                catch
-                {
-                }
-            }
-
-            if (_webBrowserTimer != null)
-            {
-                try
-                {
-                    _webBrowserTimer.Stop();
-                    _webBrowserTimer.Tick -= webBrowserTimer_Tick;
-                    _webBrowserTimer.Dispose();
-                    _webBrowserTimer = null;
-                }
-                catch
-                {
-                }
-            }
-
-            if (_iManager != null)
-            {
-                _iManager.UnsubscribeToUpdates();
-                _iManager.receiveIndexEvent -= IndexManager_ReceiveIndexEvent;
             }
 
             ApplicationClosingState appState = ApplicationClosingState.UserRequested;
@@ -202,6 +154,54 @@ namespace EldeLio
                 GuiEnvironment.RecordUseCase("Main.File.Exit", _sendManager);
                 shouldSaveLayout = GetDataDirectory() + "\\" + "WINDOWS_SHUTDOWN_LAYOUT.LTI";
                 appState = ApplicationClosingState.WindowsShutdown;
+            }
+
+            if (_holidayTimer != null)
+            {
+                _holidayTimer.Stop();
+                _holidayTimer.Tick -= _holidayTimer_Tick;
+                _holidayTimer.Dispose();
+            }
+
+            SaveUserConfigSettings();
+
+            if (GuiEnvironment.symbolListForm != null)
+            {
+                GuiEnvironment.symbolListForm.OnSymbolListFormCloseMinimized -= SymbolListFormClosedMinimized;
+            }
+
+            if (ChromiumBrowserExtension.IsValidWebBrowser(_webBrowser))
+            {
+                try
+                {
+                    Controls.Remove(_webBrowser);
+                    _webBrowser.Stop();
+                    _webBrowser.IsBrowserInitializedChanged -= OnIsBrowserInitializedChanged;
+                    BrowserManager.RequestBrowserDisposal(_webBrowser);
+                }
+                catch
+                {
+                }
+            }
+
+            if (_webBrowserTimer != null)
+            {
+                try
+                {
+                    _webBrowserTimer.Stop();
+                    _webBrowserTimer.Tick -= webBrowserTimer_Tick;
+                    _webBrowserTimer.Dispose();
+                    _webBrowserTimer = null;
+                }
+                catch
+                {
+                }
+            }
+
+            if (_iManager != null)
+            {
+                _iManager.UnsubscribeToUpdates();
+                _iManager.receiveIndexEvent -= IndexManager_ReceiveIndexEvent;
             }
 
             // The default layout backup is made only while the window has focus, matching the

@@ -234,224 +234,237 @@ namespace EldeLio
             {
                 _zipThread = new Thread(t =>
                 {
-                    // Generated reports and the archive are written to the SupportFiles folder
-                    // under the data directory, which is created on demand.
-                    string fileLocation = GetDataDirectory() + "\\SupportFiles";
-                    string fileLocationPath = fileLocation + "\\";
-
-                    if (!Directory.Exists(fileLocation))
+                    try
                     {
-                        Directory.CreateDirectory(fileLocation);
-                    }
+                        // Generated reports and the archive are written to the SupportFiles folder
+                        // under the data directory, which is created on demand.
+                        string fileLocation = GetDataDirectory() + "\\SupportFiles";
+                        string fileLocationPath = fileLocation + "\\";
 
-                    // The two report files must be written before the archive is built, because
-                    // they are added to it near the end.
-                    CreateSystemInformationFile(fileLocation);
-                    CreateInstallFilesFile(fileLocation);
-
-                    DateTime timeStamp = DateTime.Now;
-                    // The name is stamped to the minute. For example, a send at 14:05 yields
-                    // SupportFiles<date>1405.zip. Two sends within the same minute overwrite each
-                    // other through FileMode.Create.
-                    archiveFile = fileLocationPath + "SupportFiles" + timeStamp.ToString("yyyyMMddHHmm") + ".zip";
-
-                    using (FileStream archiveFileStream = new FileStream(archiveFile, FileMode.Create))
-                    {
-                        using (var archive = new ZipArchive(archiveFileStream, ZipArchiveMode.Create))
+                        if (!Directory.Exists(fileLocation))
                         {
-                            // Missing files are skipped silently. Entries take the bare file name,
-                            // so files with the same name from different folders become separate
-                            // entries with identical names.
-                            Action<string> tryAdd = (string name) =>
-                            {
-                                if (File.Exists(name))
-                                {
-                                    var fileInfo = new FileInfo(name);
-                                    archive.CreateEntryFromFile(name, fileInfo.Name);
-                                }
-                            };
-
-                            // The number of robot logs comes from the NUMBER_ROBOTLOGS_TO_SEND
-                            // setting and defaults to 5. The other groups use fixed limits.
-                            int maxFilesToSend = CyleNia.XML.XmlHelper.Property(XmlHelper.Node(XmlHelper.Node(_appConfig, "GUI_LIB"), "NUMBER_ROBOTLOGS_TO_SEND"), "VALUE", 5);
-                            var robotLogFileNames = GetMostRecentFileListFromFolder("robotlogs", "log");
-                            int filesSentCounter = 0;
-                            foreach (var robotLogFileName in robotLogFileNames)
-                            {
-                                // The counter tracks attempts, not entries actually added. The
-                                // list holds only files that existed when it was read, so the two
-                                // rarely differ.
-                                if (filesSentCounter >= maxFilesToSend)
-                                {
-                                    break;
-                                }
-                                tryAdd(robotLogFileName);
-                                filesSentCounter += 1;
-                            }
-
-                            // CEF logs and upload logs are added separately, each limited to the 3
-                            // newest.
-                            AddCefLogsToSupportArchive(tryAdd);
-                            AddSupportUploadLogsToSupportArchive(tryAdd);
-
-                            maxFilesToSend = 2;
-                            var logFileNames = GetMostRecentFileListFromFolder("Logs", "log4net");
-                            filesSentCounter = 0;
-                            foreach (var logFileName in logFileNames)
-                            {
-                                if (filesSentCounter >= maxFilesToSend)
-                                {
-                                    break;
-                                }
-                                tryAdd(logFileName);
-                                filesSentCounter += 1;
-                            }
-
-                            maxFilesToSend = 2;
-                            // An empty prefix takes every file in Backups, newest first, up to 2.
-                            var designFileNames = GetMostRecentFileListFromFolder("Backups", "");
-                            filesSentCounter = 0;
-                            foreach (var designFileName in designFileNames)
-                            {
-                                if (filesSentCounter >= maxFilesToSend)
-                                {
-                                    break;
-                                }
-                                tryAdd(designFileName);
-                                filesSentCounter += 1;
-                            }
-
-                            maxFilesToSend = 1;
-                            // An empty folder name searches the data directory itself for names
-                            // containing "debuglog".
-                            var debugLogNames = GetMostRecentFileListFromFolder("", "debuglog");
-                            filesSentCounter = 0;
-                            foreach (var debugLogName in debugLogNames)
-                            {
-                                if (filesSentCounter >= maxFilesToSend)
-                                {
-                                    break;
-                                }
-                                tryAdd(debugLogName);
-                                filesSentCounter += 1;
-                            }
-
-                            var nameModel = GetDataDirectory() + "\\";
-
-                            tryAdd(nameModel + _defaultFileName);
-                            tryAdd(nameModel + _shutdownFileName);
-                            tryAdd(nameModel + _exceptionFileName);
-                            tryAdd(nameModel + _exceptionLogFileName);
-                            tryAdd(nameModel + _multiFileName);
-                            tryAdd(nameModel + _alertFileName);
-                            tryAdd(nameModel + _topListFileName);
-                            tryAdd(nameModel + _singleStockFileName);
-                            tryAdd(nameModel + _compareCountFileName);
-                            tryAdd(nameModel + _chartFileName);
-                            tryAdd(nameModel + "DEFAULT_AIGRID.WTI");
-                            tryAdd(nameModel + "DEFAULT_BROKERAGEPLUS.WTI");
-                            tryAdd(nameModel + "DEFAULT_BPLUS_ORDERS.bti");
-                            tryAdd(nameModel + "DEFAULT_BPLUS_ACCOUNTS.bti");
-                            tryAdd(nameModel + "DEFAULT_BPLUS_MESSAGES.bti");
-                            tryAdd(nameModel + "DEFAULT_BPLUS_POSITIONS.bti");
-                            tryAdd(nameModel + "DEFAULT_BPLUS_SUMMARY.bti");
-                            tryAdd(nameModel + "DEFAULT_BPLUS_STRATEGIES.bti");
-                            tryAdd(nameModel + "DEFAULT_BPLUS_EXECUTIONS.bti");
-                            tryAdd(nameModel + "DEFAULT_BPLUS_HOLLY.bti");
-                            tryAdd(nameModel + "DEFAULT_STRATEGY_TRADES_CLOSED.WTI");
-                            tryAdd(nameModel + "DEFAULT_STRATEGY_TRADES_OPEN.WTI");
-                            tryAdd(nameModel + "DEFAULT_BPLUS_STRATEGY.tistrat");
-
-                            tryAdd(nameModel + "Custom4.xml");
-                            tryAdd(fileLocationPath + "SystemInformation.txt");
-                            tryAdd(fileLocationPath + "InstallationFiles.txt");
-
-                            // Settings are saved first so that the config file added next reflects
-                            // the current state.
-                            SaveUserConfigSettings();
-                            var filePath = System.Configuration.ConfigurationManager.OpenExeConfiguration(System.Configuration.ConfigurationUserLevel.PerUserRoamingAndLocal).FilePath;
-                            tryAdd(filePath);
+                            Directory.CreateDirectory(fileLocation);
                         }
-                    }
 
-                    // The upload starts only after both usings have closed. Disposing the
-                    // ZipArchive writes the central directory, so the file is complete at this
-                    // point.
-                    if (File.Exists(archiveFile))
-                    {
-                        string supportUploadEndpoint = "https://support.vendor.example/SupportUpload/SupportUpload.php";
-                        // The endpoint setting under SUPPORT_UPLOAD overrides the built-in default
-                        // when present.
-                        supportUploadEndpoint = XmlHelper.Property(XmlHelper.Node(XmlHelper.Node(GuiEnvironment.GlobalSettings, "SUPPORT_UPLOAD"), "SUPPORT_UPLOAD_ENDPOINT"), "TEXT", supportUploadEndpoint);
+                        // The two report files must be written before the archive is built, because
+                        // they are added to it near the end.
+                        CreateSystemInformationFile(fileLocation);
+                        CreateInstallFilesFile(fileLocation);
 
-                        string email = _connectionMaster.LoginManager.Username;
-                        string secretKey = "SUPPORT_UPLOAD_SECRET";
+                        DateTime timeStamp = DateTime.Now;
+                        // The name is stamped to the minute. For example, a send at 14:05 yields
+                        // SupportFiles<date>1405.zip. Two sends within the same minute overwrite each
+                        // other through FileMode.Create.
+                        archiveFile = fileLocationPath + "SupportFiles" + timeStamp.ToString("yyyyMMddHHmm") + ".zip";
 
-                        // The archive stays open for the whole upload because the stream is read
-                        // during the request.
-                        using (var stream = File.Open(archiveFile, FileMode.Open))
+                        using (FileStream archiveFileStream = new FileStream(archiveFile, FileMode.Create))
                         {
-                            var files = new[]
+                            using (var archive = new ZipArchive(archiveFileStream, ZipArchiveMode.Create))
                             {
-                                new UploadFile()
+                                // Missing files are skipped silently. Entries take the bare file name,
+                                // so files with the same name from different folders become separate
+                                // entries with identical names.
+                                Action<string> tryAdd = (string name) =>
                                 {
-                                    Name = "logfile",
-                                    Filename = System.IO.Path.GetFileName(archiveFile),
-                                    ContentType = "application/zip",
-                                    Stream = stream
+                                    if (File.Exists(name))
+                                    {
+                                        var fileInfo = new FileInfo(name);
+                                        archive.CreateEntryFromFile(name, fileInfo.Name);
+                                    }
+                                };
+
+                                // The number of robot logs comes from the NUMBER_ROBOTLOGS_TO_SEND
+                                // setting and defaults to 5. The other groups use fixed limits.
+                                int maxFilesToSend = CyleNia.XML.XmlHelper.Property(XmlHelper.Node(XmlHelper.Node(_appConfig, "GUI_LIB"), "NUMBER_ROBOTLOGS_TO_SEND"), "VALUE", 5);
+                                var robotLogFileNames = GetMostRecentFileListFromFolder("robotlogs", "log");
+                                int filesSentCounter = 0;
+                                foreach (var robotLogFileName in robotLogFileNames)
+                                {
+                                    // The counter tracks attempts, not entries actually added. The
+                                    // list holds only files that existed when it was read, so the two
+                                    // rarely differ.
+                                    if (filesSentCounter >= maxFilesToSend)
+                                    {
+                                        break;
+                                    }
+                                    tryAdd(robotLogFileName);
+                                    filesSentCounter += 1;
                                 }
-                            };
-                            var values = new NameValueCollection
-                            {
-                                {"secret", secretKey},
-                                {"username", email}
-                            };
 
-                            var response = UploadFiles(supportUploadEndpoint, files, values);
-                            // A null or empty response is reported as "No response from the
-                            // server."
-                            if (response != null && response.Length > 0)
-                            {
-                                // Message boxes are shown on the UI thread because this code runs
-                                // on the worker thread.
-                                this.InvokeIfRequired(() =>
-                                {
-                                    var result = XmlHelper.Node(XmlHelper.Get(response), 0);
-                                    string success = XmlHelper.Node(result, "Success").InnerXml;
-                                    string caption = "Failure Sending Files to Support";
-                                    MessageBoxIcon icon = MessageBoxIcon.Error;
-                                    // Only the exact text "true" counts as success. Anything else
-                                    // shows the failure caption and error icon, while still
-                                    // displaying the server's message.
-                                    if (success.Equals("true"))
-                                    {
-                                        caption = "Success Sending Files to Support";
-                                        icon = MessageBoxIcon.Information;
-                                    }
+                                // CEF logs and upload logs are added separately, each limited to the 3
+                                // newest.
+                                AddCefLogsToSupportArchive(tryAdd);
+                                AddSupportUploadLogsToSupportArchive(tryAdd);
 
-                                    string strXmlmessage = XmlHelper.Node(result, "Message").InnerXml;
-                                    // A server message containing "invalid secret key" is replaced
-                                    // with the large-zip instruction, which points the user to the
-                                    // saved archive in SupportFiles.
-                                    if (strXmlmessage.ToLower().Contains("invalid secret key"))
-                                    {
-                                        MessageBox.Show("Your zip file is too large. The zip file can be found under the SupportFiles folder under the CyleNiaPro folder. Please attach the latest zip file to an email to support@vendor.example.", caption, MessageBoxButtons.OK, icon, MessageBoxDefaultButton.Button1);
-                                    }
-                                    else
-                                    {
-                                        MessageBox.Show(strXmlmessage, caption, MessageBoxButtons.OK, icon, MessageBoxDefaultButton.Button1);
-                                    }
-                                });
-                            }
-                            else
-                            {
-                                this.InvokeIfRequired(() =>
+                                maxFilesToSend = 2;
+                                var logFileNames = GetMostRecentFileListFromFolder("Logs", "log4net");
+                                filesSentCounter = 0;
+                                foreach (var logFileName in logFileNames)
                                 {
-                                    string caption = "Failure Sending Files to Support";
-                                    MessageBox.Show("No response from the server.", caption, MessageBoxButtons.OK, MessageBoxIcon.Error, MessageBoxDefaultButton.Button1);
-                                });
+                                    if (filesSentCounter >= maxFilesToSend)
+                                    {
+                                        break;
+                                    }
+                                    tryAdd(logFileName);
+                                    filesSentCounter += 1;
+                                }
+
+                                maxFilesToSend = 2;
+                                // An empty prefix takes every file in Backups, newest first, up to 2.
+                                var designFileNames = GetMostRecentFileListFromFolder("Backups", "");
+                                filesSentCounter = 0;
+                                foreach (var designFileName in designFileNames)
+                                {
+                                    if (filesSentCounter >= maxFilesToSend)
+                                    {
+                                        break;
+                                    }
+                                    tryAdd(designFileName);
+                                    filesSentCounter += 1;
+                                }
+
+                                maxFilesToSend = 1;
+                                // An empty folder name searches the data directory itself for names
+                                // containing "debuglog".
+                                var debugLogNames = GetMostRecentFileListFromFolder("", "debuglog");
+                                filesSentCounter = 0;
+                                foreach (var debugLogName in debugLogNames)
+                                {
+                                    if (filesSentCounter >= maxFilesToSend)
+                                    {
+                                        break;
+                                    }
+                                    tryAdd(debugLogName);
+                                    filesSentCounter += 1;
+                                }
+
+                                var nameModel = GetDataDirectory() + "\\";
+
+                                tryAdd(nameModel + _defaultFileName);
+                                tryAdd(nameModel + _shutdownFileName);
+                                tryAdd(nameModel + _exceptionFileName);
+                                tryAdd(nameModel + _exceptionLogFileName);
+                                tryAdd(nameModel + _multiFileName);
+                                tryAdd(nameModel + _alertFileName);
+                                tryAdd(nameModel + _topListFileName);
+                                tryAdd(nameModel + _singleStockFileName);
+                                tryAdd(nameModel + _compareCountFileName);
+                                tryAdd(nameModel + _chartFileName);
+                                tryAdd(nameModel + "DEFAULT_AIGRID.WTI");
+                                tryAdd(nameModel + "DEFAULT_BROKERAGEPLUS.WTI");
+                                tryAdd(nameModel + "DEFAULT_BPLUS_ORDERS.bti");
+                                tryAdd(nameModel + "DEFAULT_BPLUS_ACCOUNTS.bti");
+                                tryAdd(nameModel + "DEFAULT_BPLUS_MESSAGES.bti");
+                                tryAdd(nameModel + "DEFAULT_BPLUS_POSITIONS.bti");
+                                tryAdd(nameModel + "DEFAULT_BPLUS_SUMMARY.bti");
+                                tryAdd(nameModel + "DEFAULT_BPLUS_STRATEGIES.bti");
+                                tryAdd(nameModel + "DEFAULT_BPLUS_EXECUTIONS.bti");
+                                tryAdd(nameModel + "DEFAULT_BPLUS_HOLLY.bti");
+                                tryAdd(nameModel + "DEFAULT_STRATEGY_TRADES_CLOSED.WTI");
+                                tryAdd(nameModel + "DEFAULT_STRATEGY_TRADES_OPEN.WTI");
+                                tryAdd(nameModel + "DEFAULT_BPLUS_STRATEGY.tistrat");
+
+                                tryAdd(nameModel + "Custom4.xml");
+                                tryAdd(fileLocationPath + "SystemInformation.txt");
+                                tryAdd(fileLocationPath + "InstallationFiles.txt");
+
+                                // Settings are saved first so that the config file added next reflects
+                                // the current state.
+                                SaveUserConfigSettings();
+                                var filePath = System.Configuration.ConfigurationManager.OpenExeConfiguration(System.Configuration.ConfigurationUserLevel.PerUserRoamingAndLocal).FilePath;
+                                tryAdd(filePath);
                             }
                         }
+
+                        // The upload starts only after both usings have closed. Disposing the
+                        // ZipArchive writes the central directory, so the file is complete at this
+                        // point.
+                        if (File.Exists(archiveFile))
+                        {
+                            string supportUploadEndpoint = "https://support.vendor.example/SupportUpload/SupportUpload.php";
+                            // The endpoint setting under SUPPORT_UPLOAD overrides the built-in default
+                            // when present.
+                            supportUploadEndpoint = XmlHelper.Property(XmlHelper.Node(XmlHelper.Node(GuiEnvironment.GlobalSettings, "SUPPORT_UPLOAD"), "SUPPORT_UPLOAD_ENDPOINT"), "TEXT", supportUploadEndpoint);
+
+                            string email = _connectionMaster.LoginManager.Username;
+                            string secretKey = "SUPPORT_UPLOAD_SECRET";
+
+                            // The archive stays open for the whole upload because the stream is read
+                            // during the request.
+                            using (var stream = File.Open(archiveFile, FileMode.Open))
+                            {
+                                var files = new[]
+                                {
+                                    new UploadFile()
+                                    {
+                                        Name = "logfile",
+                                        Filename = System.IO.Path.GetFileName(archiveFile),
+                                        ContentType = "application/zip",
+                                        Stream = stream
+                                    }
+                                };
+                                var values = new NameValueCollection
+                                {
+                                    {"secret", secretKey},
+                                    {"username", email}
+                                };
+
+                                var response = UploadFiles(supportUploadEndpoint, files, values);
+                                // A null or empty response is reported as "No response from the
+                                // server."
+                                if (response != null && response.Length > 0)
+                                {
+                                    // Message boxes are shown on the UI thread because this code runs
+                                    // on the worker thread.
+                                    this.InvokeIfRequired(() =>
+                                    {
+                                        var result = XmlHelper.Node(XmlHelper.Get(response), 0);
+                                        string success = XmlHelper.Node(result, "Success").InnerXml;
+                                        string caption = "Failure Sending Files to Support";
+                                        MessageBoxIcon icon = MessageBoxIcon.Error;
+                                        // Only the exact text "true" counts as success. Anything else
+                                        // shows the failure caption and error icon, while still
+                                        // displaying the server's message.
+                                        if (success.Equals("true"))
+                                        {
+                                            caption = "Success Sending Files to Support";
+                                            icon = MessageBoxIcon.Information;
+                                        }
+
+                                        string strXmlmessage = XmlHelper.Node(result, "Message").InnerXml;
+                                        // A server message containing "invalid secret key" is replaced
+                                        // with the large-zip instruction, which points the user to the
+                                        // saved archive in SupportFiles.
+                                        if (strXmlmessage.ToLower().Contains("invalid secret key"))
+                                        {
+                                            MessageBox.Show("Your zip file is too large. The zip file can be found under the SupportFiles folder under the CyleNiaPro folder. Please attach the latest zip file to an email to support@vendor.example.", caption, MessageBoxButtons.OK, icon, MessageBoxDefaultButton.Button1);
+                                        }
+                                        else
+                                        {
+                                            MessageBox.Show(strXmlmessage, caption, MessageBoxButtons.OK, icon, MessageBoxDefaultButton.Button1);
+                                        }
+                                    });
+                                }
+                                else
+                                {
+                                    this.InvokeIfRequired(() =>
+                                    {
+                                        string caption = "Failure Sending Files to Support";
+                                        MessageBox.Show("No response from the server.", caption, MessageBoxButtons.OK, MessageBoxIcon.Error, MessageBoxDefaultButton.Button1);
+                                    });
+                                }
+                            }
+                        }
+                    }
+                    catch (Exception ex)
+                    {
+                        // A failure to build, send or read the upload is shown instead of ending
+                        // the program from this worker thread.
+                        this.InvokeIfRequired(() =>
+                        {
+                            string caption = "Failure Sending Files to Support";
+                            MessageBox.Show(ex.Message, caption, MessageBoxButtons.OK, MessageBoxIcon.Error, MessageBoxDefaultButton.Button1);
+                        });
                     }
                 })
                 {

@@ -123,7 +123,7 @@ namespace EldeLio {
                 // Any failure, from connecting to reading the reply, comes back in the same byte[]
                 // form instead of as an exception: a Result element with Success false and the
                 // exception message.
-                string responseString = "<Result><Success>false</Success><Message>" + e.Message + "</Message></Result>";
+                string responseString = "<Result><Success>false</Success><Message>" + System.Security.SecurityElement.Escape(e.Message) + "</Message></Result>";
                 return Encoding.ASCII.GetBytes(responseString);
             }
         }
@@ -192,7 +192,7 @@ namespace EldeLio {
             // "Redirect.php?user_name=<name>&cache=638412345678901234&docked=1".
             if (url.Contains("Redirect.php"))
             {
-                url += "?user_name=" + _connectionMaster.LoginManager.Username + "&cache=" + DateTime.Now.Ticks.ToString() +
+                url += "?user_name=" + Uri.EscapeDataString(_connectionMaster.LoginManager.Username ?? "") + "&cache=" + DateTime.Now.Ticks.ToString() +
                     "&docked=1";
             }
 
@@ -228,7 +228,7 @@ namespace EldeLio {
             // loop cannot change the collection being enumerated.
             foreach (Form openForm in Application.OpenForms.Cast<Form>().ToList())
             {
-                if (openForm is CyleNia.EldeLioGUI.FormulaEditor.FormulaEditor || openForm.IsDisposed)
+                if (openForm is CyleNia.EldeLioGUI.FormulaEditor.FormulaEditor && !openForm.IsDisposed)
                 {
                     // The assignment inside the argument sets WindowState to Normal before
                     // ChangeWindowState runs, and that call receives Normal.
@@ -359,22 +359,24 @@ namespace EldeLio {
         /// </summary>
         private void ShowRealTimeStockRaceLauncher()
         {
-            var form = new CyleNia.EldeLioGUI.RealTimeStockRace.RaceLauncherForm(this._connectionMaster);
-            if (form.ShowDialog() == DialogResult.OK)
+            using (var form = new CyleNia.EldeLioGUI.RealTimeStockRace.RaceLauncherForm(this._connectionMaster))
             {
-                // Only a confirmed dialog with a non-empty link sends a request; an empty link
-                // only shows a message.
-                if (form.CloudLink != "")
+                if (form.ShowDialog() == DialogResult.OK)
                 {
-                    // The link is reduced to a code, which the server receives as the "code" value
-                    // of a cloud_import command.
-                    string code = LoadFromCloud.ScrubCloudLink(form.CloudLink);
+                    // Only a confirmed dialog with a non-empty link sends a request; an empty link
+                    // only shows a message.
+                    if (form.CloudLink != "")
+                    {
+                        // The link is reduced to a code, which the server receives as the "code" value
+                        // of a cloud_import command.
+                        string code = LoadFromCloud.ScrubCloudLink(form.CloudLink);
 
-                    var command = CyleNia.ServerConnection.TalkWithServer.CreateMessage(new object[] { "command", "cloud_import", "code", code });
-                    RaceSendLoadImportCommand(command);
+                        var command = CyleNia.ServerConnection.TalkWithServer.CreateMessage(new object[] { "command", "cloud_import", "code", code });
+                        RaceSendLoadImportCommand(command);
+                    }
+                    else
+                        new OkForm("Race Launcher", "No cloud link specified.").ShowDialog();
                 }
-                else
-                    new OkForm("Race Launcher", "No cloud link specified.").ShowDialog();
             }
         }
 

@@ -71,13 +71,13 @@ namespace EldeLio
             // Custom XML files and flags may be passed on the command line.
             if (args.Length > 1)
             {
-                try
+                SupportUploadLogger.Log("MainForm.MainForm — Checking for commmand line arguments ...");
+                // Flags are matched by substring, not by equality, so an argument only has to
+                // contain the flag name. The else-if order matters: an argument that matches
+                // an earlier flag is never treated as a file.
+                for (var i = 1; i < args.Length; i++)
                 {
-                    SupportUploadLogger.Log("MainForm.MainForm — Checking for commmand line arguments ...");
-                    // Flags are matched by substring, not by equality, so an argument only has to
-                    // contain the flag name. The else-if order matters: an argument that matches
-                    // an earlier flag is never treated as a file.
-                    for (var i = 1; i < args.Length; i++)
+                    try
                     {
                         if (args[i].ToUpperInvariant().Contains("DEVELOPMENT_MODE"))
                         {
@@ -114,10 +114,10 @@ namespace EldeLio
                             }
                         }
                     }
-                }
-                catch
-                {
-                    //Just ignore
+                    catch
+                    {
+                        //Just ignore
+                    }
                 }
             }
 
@@ -583,7 +583,7 @@ namespace EldeLio
                         }
                         catch (System.Exception E)
                         {
-                            E.ToString();
+                            SupportUploadLogger.LogError(string.Format("MainForm.MainForm — MainInit failed for {0}", extension.GetType().FullName), E);
                         }
                      }
                      SupportUploadLogger.Log("MainForm.MainForm — all extensions initialized");

@@ -247,8 +247,9 @@ namespace EldeLio
                  }
 
                      // Clearing the flag lets the next minimize take a fresh list and minimize the
-                     // children again.
+                     // children again; the restored state lets later plain resizes return early.
                      _mainFormMinimized = false;
+                     _lastWindowState = WindowState;
                      BringToFront();
 
              }
@@ -588,7 +589,7 @@ namespace EldeLio
             // request URL differs and no cached page is served.
             if (url.Contains("Redirect.php"))
             {
-                url = url + "?user_name=" + _connectionMaster.LoginManager.Username +
+                url = url + "?user_name=" + Uri.EscapeDataString(_connectionMaster.LoginManager.Username ?? "") +
                       "&cache=" + DateTime.Now.Ticks;
             }
 

@@ -262,6 +262,12 @@ namespace EldeLio.Tests
                     {
                         Focus(mainForm);
                         Exit(mainForm);
+                        if (mainForm.IsDisposed || !mainForm.Visible)
+                            continue;
+                        // Cancelled: the holiday timer, the browser's timer and the index updates go on.
+                        Assert.True(AppHarness.Field<Timer>(mainForm, "_holidayTimer").Enabled);
+                        Assert.NotNull(AppHarness.Field<Timer>(mainForm, "_webBrowserTimer"));
+                        Assert.True(IndexManager.IsSubscribed);
                     }
                 }
                 Assert.Equal(answers.Length, prompts);

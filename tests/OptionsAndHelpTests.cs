@@ -304,6 +304,9 @@ namespace EldeLio.Tests
                     result = SendFiles(mainForm);
                     Assert.Equal("Failure Sending Files to Support", result[0]);
                     Assert.NotEqual("", result[1]);
+                    // An endpoint whose answer is not an upload result.
+                    endpoint.SetAttribute("TEXT", Http + "/credentials");
+                    Assert.Equal("Failure Sending Files to Support", SendFiles(mainForm)[0]);
                 }
                 finally
                 {
@@ -469,7 +472,8 @@ namespace EldeLio.Tests
                 Assert.Equal("DEMO", Saved().LightspeedUserName);
                 Assert.True(mainForm.requestCredentials(oauth, false));
                 var saved = Saved();
-                Assert.Equal(new[] { "alice", "alice1", oauth.Token }, new[] { saved.LightspeedUserName, saved.LightspeedPassword, saved.LightspeedAccessToken });
+                Assert.Equal(new[] { "alice", "alice1", oauth.Token, oauth.TokenSecret },
+                    new[] { saved.LightspeedUserName, saved.LightspeedPassword, saved.LightspeedAccessToken, saved.LightspeedAccessTokenSecret });
             });
         }
 
@@ -543,7 +547,8 @@ namespace EldeLio.Tests
         public void CommandLineFlagsAndXmlFileReachTheProgram()
         {
             var dir = ChildFolder("EldeLioChildFlags", app => { }, settings => { });
-            var child = RunChild(dir, "DEVELOPMENT_MODE", "SKIP_INSTANCE_CHECK", "CEFSHARP_DISABLEGPU", "CEFSHARP_DISABLED", "CEFSHARP_VERBOSELOGGING", "CEFSHARP_CLEAN", "child.xml");
+            // A missing XML file first: the arguments after it are still read.
+            var child = RunChild(dir, "missing.xml", "DEVELOPMENT_MODE", "SKIP_INSTANCE_CHECK", "CEFSHARP_DISABLEGPU", "CEFSHARP_DISABLED", "CEFSHARP_VERBOSELOGGING", "CEFSHARP_CLEAN", "child.xml");
             try
             {
                 // child.xml's name and server, not the application XML's; the development mode title and tinted menu.
