@@ -7,7 +7,7 @@ namespace EldeLio
         /// </summary>
         private System.ComponentModel.IContainer components = null;
 
-        // Dispose(bool) is in MainForm.9.cs.
+        // Dispose(bool) is in MainForm.UploadAndStockRace.cs.
 
         #region Windows Form Designer generated code
 
