@@ -675,7 +675,7 @@ namespace EldeLio
             _optionsDialog.Location = new Point(parentForm.Location.X + (this.Width / 2) - (_optionsDialog.Width / 2), parentForm.Location.Y + (this.Height / 2) - (_optionsDialog.Height / 2));
             GuiEnvironment.SetWindowOpeningPosition(_optionsDialog,parentForm);
 
-            _optionsDialog.UpdateSocialNetworkConextionsVisibility();
+            _optionsDialog.UpdateSocialNetworkConnectionsVisibility();
             _optionsDialog.LoadAiAssistantOptions();
 
             try

@@ -186,10 +186,9 @@ namespace EldeLio
         }
 
         /// <summary>
-        /// Attached to AppDomain.CurrentDomain.UnhandledException by Program.Main. The name's
-        /// missing "E" is the one Program.cs uses.
+        /// Attached to AppDomain.CurrentDomain.UnhandledException by Program.Main.
         /// </summary>
-        public void UnhandledxceptionHandler(object sender, UnhandledExceptionEventArgs e)
+        public void UnhandledExceptionHandler(object sender, UnhandledExceptionEventArgs e)
         {
             HandleUnhandledException(e?.ExceptionObject as Exception, e?.ExceptionObject, e != null && e.IsTerminating);
         }

@@ -410,7 +410,7 @@ namespace EldeLio
                     _userConfigSettings.OEPDefaultOrderQuantityUnits = quoteType;
                     _userConfigSettings.Save();
 
-                    _optionsDialog?.LoadDefaultQuoatitySize();
+                    _optionsDialog?.LoadDefaultQuantitySize();
                     return;
                 }
 

@@ -583,7 +583,7 @@ namespace EldeLio
             return fileList;
         }
 
-        private void SaveCapturedDektopImage(string filepath, string filename, System.Drawing.Imaging.ImageFormat format)
+        private void SaveCapturedDesktopImage(string filepath, string filename, System.Drawing.Imaging.ImageFormat format)
         {
             try
             {

@@ -109,7 +109,7 @@ namespace EldeLio
             _smallConfigWindow.Checked = _settings.UseSmallConfigWindow;
             _layoutBehavior.SelectedItem = _settings.Layouts;
             setGridLines();
-            LoadDefaultQuoatitySize();
+            LoadDefaultQuantitySize();
             LoadAiAssistantOptions();
             ShowUpgradeState();
         }
@@ -134,7 +134,7 @@ namespace EldeLio
             _snapToGrid.Checked = _settings.SnapToGrid;
         }
 
-        public void LoadDefaultQuoatitySize()
+        public void LoadDefaultQuantitySize()
         {
             _quantity.Value = Math.Max(_quantity.Minimum, Math.Min(_quantity.Maximum, _settings.OEPDefaultOrderQuantity));
             _quantityLabel.Text = "Default order quantity" + (string.IsNullOrEmpty(_settings.OEPDefaultOrderQuantityUnits) ? ":" : " (" + _settings.OEPDefaultOrderQuantityUnits + "):");
@@ -148,7 +148,7 @@ namespace EldeLio
         /// <summary>
         /// The Social tab shows only when the service has sent Twitter hashtags.
         /// </summary>
-        public void UpdateSocialNetworkConextionsVisibility()
+        public void UpdateSocialNetworkConnectionsVisibility()
         {
             List<string> hashtags = GuiEnvironment.TwitterHashtags ?? new List<string>();
             _hashtags.Text = string.Join(" ", hashtags);

@@ -112,7 +112,7 @@ namespace EldeLio
             // Handlers are added only after MainForm exists because they are its methods; an error
             // thrown while constructing it reaches neither handler.
             Application.ThreadException                += mainForm.UnhandledThreadExceptionHandler;
-            AppDomain.CurrentDomain.UnhandledException += mainForm.UnhandledxceptionHandler;
+            AppDomain.CurrentDomain.UnhandledException += mainForm.UnhandledExceptionHandler;
 
             SupportUploadLogger.Log("Program.Main — calling Application.Run...");
             Application.Run(mainForm);

@@ -407,7 +407,7 @@ namespace EldeLio.Tests
 
                     // The AppDomain's handler, as the runtime calls it.
                     shown = null;
-                    mainForm.UnhandledxceptionHandler(AppDomain.CurrentDomain, new UnhandledExceptionEventArgs(new ApplicationException("domain failure"), false));
+                    mainForm.UnhandledExceptionHandler(AppDomain.CurrentDomain, new UnhandledExceptionEventArgs(new ApplicationException("domain failure"), false));
                     Assert.Equal("domain failure", shown);
                 }
                 string log = File.ReadAllText(DataFile("EXCEPTION_LOG.txt"));
