@@ -22,7 +22,7 @@ namespace EldeLio
             windowsToolStripMenuItem.DropDown.Items.Clear();
             // Every label is read from the WINDOWS_MENU/PHRASES config node; "***" is shown when a
             // phrase is absent.
-            List<XmlNode> lOOK = XmlHelper.Node(XmlHelper.Node(this._appConfig, "WINDOWS_MENU"), "PHRASES");
+            List<XmlNode> windowsMenuPhrases = XmlHelper.Node(XmlHelper.Node(this._appConfig, "WINDOWS_MENU"), "PHRASES");
             if (GuiEnvironment.DevelopmentMode)
             {
                 ToolStripMenuItem fillScreenMenuItem = new ToolStripMenuItem();
@@ -30,135 +30,129 @@ namespace EldeLio
                 fillScreenMenuItem.Click += (object sender1, EventArgs e1) => ScreenFiller.FillScreens();
                 windowsToolStripMenuItem.DropDown.Items.Add(fillScreenMenuItem);
             }
-            ToolStripMenuItem toolStripMenuItem = new ToolStripMenuItem();
-            toolStripMenuItem.Text = XmlHelper.PropertyForCulture(XmlHelper.Node(lOOK, "SHOW_ALL"), "TEXT", "***");
-            toolStripMenuItem.Click += delegate (object sender1, EventArgs e1)
+            ToolStripMenuItem showAllMenuItem = new ToolStripMenuItem();
+            showAllMenuItem.Text = XmlHelper.PropertyForCulture(XmlHelper.Node(windowsMenuPhrases, "SHOW_ALL"), "TEXT", "***");
+            showAllMenuItem.Click += delegate (object sender1, EventArgs e1)
             {
                 GuiEnvironment.RecordUseCase("Main.Windows.ShowAll", _sendManager);
                 // Two passes over one snapshot: first restore minimized forms that were recorded
                 // as maximized, then bring every non-maximized form to Normal; the second pass
                 // skips those already restored to maximized.
                 List<Form> formsList = this.GetFormsProcessingList(Application.OpenForms.Cast<Form>().ToList());
-                foreach (Form item in formsList)
+                foreach (Form form in formsList)
                 {
-                    Form x1 = item;
                     // Forms titled "CyleNiaProIsRunning" are left alone here and in Minimize All.
-                    if (x1 != this && !x1.IsDisposed && x1.WindowState == FormWindowState.Minimized && x1.Text != "CyleNiaProIsRunning")
+                    if (form != this && !form.IsDisposed && form.WindowState == FormWindowState.Minimized && form.Text != "CyleNiaProIsRunning")
                     {
                         // ToList copies the recorded state list so that ChangeWindowState may
                         // change it while this loop runs.
-                        foreach (WindowStateList application in this._handleWindowStateList.ToList())
+                        foreach (WindowStateList handleState in this._handleWindowStateList.ToList())
                         {
-                            if (application.handle == x1.Handle && application.windowState == FormWindowState.Maximized)
+                            if (handleState.handle == form.Handle && handleState.windowState == FormWindowState.Maximized)
                             {
-                                ChangeWindowState(x1, FormWindowState.Maximized);
-                                x1.BringToFront();
+                                ChangeWindowState(form, FormWindowState.Maximized);
+                                form.BringToFront();
                             }
                         }
                     }
                 }
-                foreach (Form item2 in formsList)
+                foreach (Form form in formsList)
                 {
-                    Form x = item2;
-                    if (x != this && !x.IsDisposed && x.WindowState != FormWindowState.Maximized && x.Text != "CyleNiaProIsRunning")
+                    if (form != this && !form.IsDisposed && form.WindowState != FormWindowState.Maximized && form.Text != "CyleNiaProIsRunning")
                     {
-                        this.ChangeWindowState(x, FormWindowState.Normal);
-                        x.BringToFront();
+                        this.ChangeWindowState(form, FormWindowState.Normal);
+                        form.BringToFront();
                     }
                 }
                 this.BringToFront();
                 this.SaveWindowStateList();
             };
-            windowsToolStripMenuItem.DropDown.Items.Add(toolStripMenuItem);
-            ToolStripMenuItem toolStripMenuItem2 = new ToolStripMenuItem();
-            toolStripMenuItem2.Text = XmlHelper.PropertyForCulture(XmlHelper.Node(lOOK, "MINIMIZE_ALL"), "TEXT", "***");
-            toolStripMenuItem2.Click += delegate (object sender1, EventArgs e1)
+            windowsToolStripMenuItem.DropDown.Items.Add(showAllMenuItem);
+            ToolStripMenuItem minimizeAllMenuItem = new ToolStripMenuItem();
+            minimizeAllMenuItem.Text = XmlHelper.PropertyForCulture(XmlHelper.Node(windowsMenuPhrases, "MINIMIZE_ALL"), "TEXT", "***");
+            minimizeAllMenuItem.Click += delegate (object sender1, EventArgs e1)
             {
                 GuiEnvironment.RecordUseCase("Main.Windows.MinimizeAll", _sendManager);
                 // The window states are saved before minimizing, so a later Show All can restore
                 // forms that were maximized.
                 this.SaveWindowStateList();
-                foreach (Form item in Application.OpenForms.Cast<Form>().Where(delegate (Form x)
+                foreach (Form form in Application.OpenForms.Cast<Form>().Where(x => !x.IsDisposed).ToList())
                 {
-                    return !x.IsDisposed;
-                }).ToList())
-                {
-                    Form x2 = item;
                     // Only top-level forms are minimized; forms with a parent form follow their
                     // parent.
-                    if (x2 != this && x2.Text != "CyleNiaProIsRunning" && x2.ParentForm == null)
+                    if (form != this && form.Text != "CyleNiaProIsRunning" && form.ParentForm == null)
                     {
-                        this.ChangeWindowState(x2, FormWindowState.Minimized);
+                        this.ChangeWindowState(form, FormWindowState.Minimized);
                     }
                 }
             };
-            windowsToolStripMenuItem.DropDown.Items.Add(toolStripMenuItem2);
-            ToolStripMenuItem toolStripMenuItem3 = new ToolStripMenuItem();
-            toolStripMenuItem3.Text = XmlHelper.PropertyForCulture(XmlHelper.Node(lOOK, "MINIMIZE_MAINFORM"), "TEXT", "***");
-            toolStripMenuItem3.Click += delegate
+            windowsToolStripMenuItem.DropDown.Items.Add(minimizeAllMenuItem);
+            ToolStripMenuItem minimizeMainMenuItem = new ToolStripMenuItem();
+            minimizeMainMenuItem.Text = XmlHelper.PropertyForCulture(XmlHelper.Node(windowsMenuPhrases, "MINIMIZE_MAINFORM"), "TEXT", "***");
+            minimizeMainMenuItem.Click += delegate
             {
                 GuiEnvironment.RecordUseCase("Main.Windows.MinimizeMain", _sendManager);
                 _mainFormMinimized = true;
                 this.ChangeWindowState(this, FormWindowState.Minimized);
             };
-            windowsToolStripMenuItem.DropDown.Items.Add(toolStripMenuItem3);
-            ToolStripSeparator value = new ToolStripSeparator();
-            windowsToolStripMenuItem.DropDown.Items.Add(value);
-            ToolStripMenuItem toolStripMenuItem4 = new ToolStripMenuItem();
-            toolStripMenuItem4.Text = XmlHelper.PropertyForCulture(XmlHelper.Node(lOOK, "CLOSE_ALL"), "TEXT", "***");
-            toolStripMenuItem4.Click += delegate (object sender1, EventArgs e1)
+            windowsToolStripMenuItem.DropDown.Items.Add(minimizeMainMenuItem);
+            ToolStripSeparator separator = new ToolStripSeparator();
+            windowsToolStripMenuItem.DropDown.Items.Add(separator);
+            ToolStripMenuItem closeAllMenuItem = new ToolStripMenuItem();
+            closeAllMenuItem.Text = XmlHelper.PropertyForCulture(XmlHelper.Node(windowsMenuPhrases, "CLOSE_ALL"), "TEXT", "***");
+            closeAllMenuItem.Click += delegate (object sender1, EventArgs e1)
             {
                 GuiEnvironment.RecordUseCase("Main.Windows.CloseAll", _sendManager);
                 this.closeWindows(CloseWindows.All);
             };
-            windowsToolStripMenuItem.DropDown.Items.Add(toolStripMenuItem4);
-            ToolStripMenuItem toolStripMenuItem5 = new ToolStripMenuItem();
-            toolStripMenuItem5.Text = XmlHelper.PropertyForCulture(XmlHelper.Node(lOOK, "CLOSE_ALL_UNPINNED"), "TEXT", "***");
-            toolStripMenuItem5.Click += delegate (object sender1, EventArgs e1)
+            windowsToolStripMenuItem.DropDown.Items.Add(closeAllMenuItem);
+            ToolStripMenuItem closeUnpinnedMenuItem = new ToolStripMenuItem();
+            closeUnpinnedMenuItem.Text = XmlHelper.PropertyForCulture(XmlHelper.Node(windowsMenuPhrases, "CLOSE_ALL_UNPINNED"), "TEXT", "***");
+            closeUnpinnedMenuItem.Click += delegate (object sender1, EventArgs e1)
             {
                 GuiEnvironment.RecordUseCase("Main.Windows.CloseUnpinned", _sendManager);
                 this.closeWindows(CloseWindows.Unpinned);
             };
-            windowsToolStripMenuItem.DropDown.Items.Add(toolStripMenuItem5);
-            ToolStripMenuItem toolStripMenuItem6 = new ToolStripMenuItem();
-            toolStripMenuItem6.Text = XmlHelper.PropertyForCulture(XmlHelper.Node(lOOK, "CLOSE_ALL_PINNED"), "TEXT", "***");
-            toolStripMenuItem6.Click += delegate (object sender1, EventArgs e1)
+            windowsToolStripMenuItem.DropDown.Items.Add(closeUnpinnedMenuItem);
+            ToolStripMenuItem closePinnedMenuItem = new ToolStripMenuItem();
+            closePinnedMenuItem.Text = XmlHelper.PropertyForCulture(XmlHelper.Node(windowsMenuPhrases, "CLOSE_ALL_PINNED"), "TEXT", "***");
+            closePinnedMenuItem.Click += delegate (object sender1, EventArgs e1)
             {
                 GuiEnvironment.RecordUseCase("Main.Windows.ClosePinned", _sendManager);
                 this.closeWindows(CloseWindows.Pinned);
             };
-            windowsToolStripMenuItem.DropDown.Items.Add(toolStripMenuItem6);
+            windowsToolStripMenuItem.DropDown.Items.Add(closePinnedMenuItem);
             if (GuiEnvironment.DevelopmentMode)
             {
-                ToolStripMenuItem toolStripMenuItem7 = new ToolStripMenuItem();
-                toolStripMenuItem7.Text = XmlHelper.PropertyForCulture(XmlHelper.Node(lOOK, "CLOSE_ALL_UNDOCKED"), "TEXT", "Close All Undocked");
-                toolStripMenuItem7.Click += delegate (object sender1, EventArgs e1)
+                ToolStripMenuItem closeUndockedMenuItem = new ToolStripMenuItem();
+                closeUndockedMenuItem.Text = XmlHelper.PropertyForCulture(XmlHelper.Node(windowsMenuPhrases, "CLOSE_ALL_UNDOCKED"), "TEXT", "Close All Undocked");
+                closeUndockedMenuItem.Click += delegate (object sender1, EventArgs e1)
                 {
                     GuiEnvironment.RecordUseCase("Main.Windows.CloseUndocked", _sendManager);
                     this.closeWindows(CloseWindows.UnDocked);
                 };
-                windowsToolStripMenuItem.DropDown.Items.Add(toolStripMenuItem7);
-                ToolStripMenuItem toolStripMenuItem8 = new ToolStripMenuItem();
-                toolStripMenuItem8.Text = XmlHelper.PropertyForCulture(XmlHelper.Node(lOOK, "CLOSE_ALL_DOCKED"), "TEXT", "Close All Docked");
-                toolStripMenuItem8.Click += delegate (object sender1, EventArgs e1)
+                windowsToolStripMenuItem.DropDown.Items.Add(closeUndockedMenuItem);
+                ToolStripMenuItem closeDockedMenuItem = new ToolStripMenuItem();
+                closeDockedMenuItem.Text = XmlHelper.PropertyForCulture(XmlHelper.Node(windowsMenuPhrases, "CLOSE_ALL_DOCKED"), "TEXT", "Close All Docked");
+                closeDockedMenuItem.Click += delegate (object sender1, EventArgs e1)
                 {
                     GuiEnvironment.RecordUseCase("Main.Windows.CloseDocked", _sendManager);
                     this.closeWindows(CloseWindows.Docked);
                 };
-                windowsToolStripMenuItem.DropDown.Items.Add(toolStripMenuItem8);
+                windowsToolStripMenuItem.DropDown.Items.Add(closeDockedMenuItem);
             }
-            ToolStripSeparator value2 = new ToolStripSeparator();
-            windowsToolStripMenuItem.DropDown.Items.Add(value2);
-            ToolStripMenuItem toolStripMenuItem9 = new ToolStripMenuItem();
-            toolStripMenuItem9.Text = XmlHelper.PropertyForCulture(XmlHelper.Node(lOOK, "CLEAR_ALL"), "TEXT", "***");
-            toolStripMenuItem9.Click += delegate (object sender1, EventArgs e1)
+            ToolStripSeparator clearSeparator = new ToolStripSeparator();
+            windowsToolStripMenuItem.DropDown.Items.Add(clearSeparator);
+            ToolStripMenuItem clearAllMenuItem = new ToolStripMenuItem();
+            clearAllMenuItem.Text = XmlHelper.PropertyForCulture(XmlHelper.Node(windowsMenuPhrases, "CLEAR_ALL"), "TEXT", "***");
+            clearAllMenuItem.Click += delegate (object sender1, EventArgs e1)
             {
                 GuiEnvironment.RecordUseCase("Main.Windows.ClearAll", _sendManager);
                 this.clearAllWindows();
             };
-            windowsToolStripMenuItem.DropDown.Items.Add(toolStripMenuItem9);
-            ToolStripMenuItem toolStripMenuItem10 = new ToolStripMenuItem();
-            toolStripMenuItem10.Text = XmlHelper.PropertyForCulture(XmlHelper.Node(lOOK, "LIST"), "TEXT", "***");
+            windowsToolStripMenuItem.DropDown.Items.Add(clearAllMenuItem);
+            ToolStripMenuItem listMenuItem = new ToolStripMenuItem();
+            listMenuItem.Text = XmlHelper.PropertyForCulture(XmlHelper.Node(windowsMenuPhrases, "LIST"), "TEXT", "***");
             // A snapshot of OpenForms is iterated because menu building must not be affected by
             // forms opening or closing meanwhile.
             foreach (Form saveForm in Application.OpenForms.Cast<Form>().ToList())
@@ -169,13 +163,13 @@ namespace EldeLio
                     // and document docks are skipped so they are not listed twice.
                     if (saveForm is MainDockForm)
                     {
-                        ToolStripMenuItem toolStripMenuItem11 = new ToolStripMenuItem();
-                        toolStripMenuItem11.Text = saveForm.Text;
+                        ToolStripMenuItem dockFormMenuItem = new ToolStripMenuItem();
+                        dockFormMenuItem.Text = saveForm.Text;
                         if (saveForm.WindowState == FormWindowState.Minimized)
                         {
-                            toolStripMenuItem11.Text = "(" + toolStripMenuItem11.Text + ")";
+                            dockFormMenuItem.Text = "(" + dockFormMenuItem.Text + ")";
                         }
-                        toolStripMenuItem11.Click += delegate (object sender1, EventArgs e1)
+                        dockFormMenuItem.Click += delegate (object sender1, EventArgs e1)
                         {
                             GuiEnvironment.RecordUseCase("Main.Windows.OtherWindow", _sendManager);
                             // The assignment inside the argument sets WindowState to Normal first,
@@ -186,26 +180,26 @@ namespace EldeLio
                         if (saveForm.Icon != null)
                         {
                             // The icon is scaled to 16x16 to fit the menu item image.
-                            toolStripMenuItem11.Image = new Icon(saveForm.Icon, 16, 16).ToBitmap();
+                            dockFormMenuItem.Image = new Icon(saveForm.Icon, 16, 16).ToBitmap();
                         }
                         foreach (Form childForm in (saveForm as MainDockForm).ChildForms)
                         {
-                            ToolStripMenuItem toolStripMenuItem12 = new ToolStripMenuItem();
-                            toolStripMenuItem12.Text = childForm.Text;
+                            ToolStripMenuItem childFormMenuItem = new ToolStripMenuItem();
+                            childFormMenuItem.Text = childForm.Text;
                             // A form with an empty title is labelled by its type; forms of other
                             // types keep the empty label.
-                            if (toolStripMenuItem12.Text == "")
+                            if (childFormMenuItem.Text == "")
                             {
                                 if (childForm.GetType() == typeof(AlertForm))
                                 {
-                                    toolStripMenuItem12.Text = XmlHelper.PropertyForCulture(XmlHelper.Node(lOOK, "ALERT_WINDOW"), "TEXT", "***");
+                                    childFormMenuItem.Text = XmlHelper.PropertyForCulture(XmlHelper.Node(windowsMenuPhrases, "ALERT_WINDOW"), "TEXT", "***");
                                 }
                                 else if (childForm.GetType() == typeof(TopListForm))
                                 {
-                                    toolStripMenuItem12.Text = XmlHelper.PropertyForCulture(XmlHelper.Node(lOOK, "TOP_LIST_WINDOW"), "TEXT", "***");
+                                    childFormMenuItem.Text = XmlHelper.PropertyForCulture(XmlHelper.Node(windowsMenuPhrases, "TOP_LIST_WINDOW"), "TEXT", "***");
                                 }
                             }
-                            toolStripMenuItem12.Click += delegate
+                            childFormMenuItem.Click += delegate
                             {
                                 GuiEnvironment.RecordUseCase("Main.Windows.OtherWindow", _sendManager);
                                 this.ChangeWindowState(childForm, childForm.WindowState = FormWindowState.Normal);
@@ -213,11 +207,11 @@ namespace EldeLio
                             };
                             if (childForm.Icon != null)
                             {
-                                toolStripMenuItem12.Image = new Icon(childForm.Icon, 16, 16).ToBitmap();
+                                childFormMenuItem.Image = new Icon(childForm.Icon, 16, 16).ToBitmap();
                             }
-                            toolStripMenuItem11.DropDown.Items.Add(toolStripMenuItem12);
+                            dockFormMenuItem.DropDown.Items.Add(childFormMenuItem);
                         }
-                        toolStripMenuItem10.DropDown.Items.Add(toolStripMenuItem11);
+                        listMenuItem.DropDown.Items.Add(dockFormMenuItem);
                     }
                     else if (saveForm is WindowDocumentDock || (saveForm.ParentForm != null && saveForm.ParentForm is WindowDocumentDock) ||
                              saveForm is EldeLioAutoTradeExtension.WindowDocumentDock ||
@@ -228,24 +222,24 @@ namespace EldeLio
                     }
                     else
                     {
-                        ToolStripMenuItem toolStripMenuItem14 = new ToolStripMenuItem();
-                        toolStripMenuItem14.Text = saveForm.Text;
-                        if (toolStripMenuItem14.Text == "")
+                        ToolStripMenuItem formMenuItem = new ToolStripMenuItem();
+                        formMenuItem.Text = saveForm.Text;
+                        if (formMenuItem.Text == "")
                         {
                             if (saveForm.GetType() == typeof(AlertForm))
                             {
-                                toolStripMenuItem14.Text = XmlHelper.PropertyForCulture(XmlHelper.Node(lOOK, "ALERT_WINDOW"), "TEXT", "***");
+                                formMenuItem.Text = XmlHelper.PropertyForCulture(XmlHelper.Node(windowsMenuPhrases, "ALERT_WINDOW"), "TEXT", "***");
                             }
                             else if (saveForm.GetType() == typeof(TopListForm))
                             {
-                                toolStripMenuItem14.Text = XmlHelper.PropertyForCulture(XmlHelper.Node(lOOK, "TOP_LIST_WINDOW"), "TEXT", "***");
+                                formMenuItem.Text = XmlHelper.PropertyForCulture(XmlHelper.Node(windowsMenuPhrases, "TOP_LIST_WINDOW"), "TEXT", "***");
                             }
                         }
                         if (saveForm.WindowState == FormWindowState.Minimized)
                         {
-                            toolStripMenuItem14.Text = "(" + toolStripMenuItem14.Text + ")";
+                            formMenuItem.Text = "(" + formMenuItem.Text + ")";
                         }
-                        toolStripMenuItem14.Click += delegate
+                        formMenuItem.Click += delegate
                         {
                             GuiEnvironment.RecordUseCase("Main.Windows.OtherWindow", _sendManager);
                             this.ChangeWindowState(saveForm, saveForm.WindowState = FormWindowState.Normal);
@@ -253,21 +247,21 @@ namespace EldeLio
                         };
                         if (saveForm.Icon != null)
                         {
-                            toolStripMenuItem14.Image = new Icon(saveForm.Icon, 16, 16).ToBitmap();
+                            formMenuItem.Image = new Icon(saveForm.Icon, 16, 16).ToBitmap();
                         }
-                        toolStripMenuItem10.DropDown.Items.Add(toolStripMenuItem14);
+                        listMenuItem.DropDown.Items.Add(formMenuItem);
                     }
                 }
             }
-            windowsToolStripMenuItem.DropDown.Items.Add(toolStripMenuItem10);
+            windowsToolStripMenuItem.DropDown.Items.Add(listMenuItem);
             // With no listed forms, a disabled placeholder keeps the List submenu from being
             // empty.
-            if (toolStripMenuItem10.DropDown.Items.Count == 0)
+            if (listMenuItem.DropDown.Items.Count == 0)
             {
-                ToolStripMenuItem toolStripMenuItem16 = new ToolStripMenuItem();
-                toolStripMenuItem16.Text = XmlHelper.PropertyForCulture(XmlHelper.Node(lOOK, "NONE"), "TEXT", "***");
-                toolStripMenuItem16.Enabled = false;
-                toolStripMenuItem10.DropDown.Items.Add(toolStripMenuItem16);
+                ToolStripMenuItem noneMenuItem = new ToolStripMenuItem();
+                noneMenuItem.Text = XmlHelper.PropertyForCulture(XmlHelper.Node(windowsMenuPhrases, "NONE"), "TEXT", "***");
+                noneMenuItem.Enabled = false;
+                listMenuItem.DropDown.Items.Add(noneMenuItem);
             }
         }
 
@@ -287,10 +281,7 @@ namespace EldeLio
                     this._layoutManager.CloseDockPanelForms(kSetDefault: false);
                 }
                 List<Form> list = new List<Form>();
-                foreach (Form form in Application.OpenForms.Cast<Form>().Where(delegate (Form x)
-                {
-                    return !x.IsDisposed;
-                }).ToList())
+                foreach (Form form in Application.OpenForms.Cast<Form>().Where(x => !x.IsDisposed).ToList())
                 {
                     ISaveLayout saveLayout = form as ISaveLayout;
                     switch (closeWindows)
@@ -393,10 +384,7 @@ namespace EldeLio
         /// </summary>
         private void clearAllWindows()
         {
-            foreach (Form item in Application.OpenForms.Cast<Form>().Where(delegate (Form x)
-            {
-                return !x.IsDisposed;
-            }).ToList())
+            foreach (Form item in Application.OpenForms.Cast<Form>().Where(x => !x.IsDisposed).ToList())
             {
                 if (item is IClearData clearData)
                 {
