@@ -255,7 +255,7 @@ namespace EldeLio
 
 			// Copied to a list because a handler may open or close forms, and that would change
 			// Application.OpenForms during the loop. Disposed forms are skipped.
-			foreach (Form form in Application.OpenForms.Cast<Form>().ToList<Form>()) {
+			foreach (Form form in Application.OpenForms.Cast<Form>().ToList()) {
 				IAccountStatusChanged aschanged = form as IAccountStatusChanged;
 				if (aschanged != null && !form.IsDisposed) {
 					aschanged.onAccountStatusChanged();
@@ -451,8 +451,7 @@ namespace EldeLio
 					}
 				}
 				// Assumes the account status args were saved before this response arrived.
-				AccountStatusArgs accountStatusArgs = (AccountStatusArgs)_savedAccountStatusArgs;
-				applyAccountStatusChange(accountStatusArgs.oddsmakerAvailable);
+				applyAccountStatusChange(_savedAccountStatusArgs.oddsmakerAvailable);
 			});
 		}
 
@@ -493,7 +492,7 @@ namespace EldeLio
 		/// </summary>
 		private void GetLayoutFromServer() {
 			if (_savedAccountStatusArgs != null
-				&& ((AccountStatusArgs)_savedAccountStatusArgs).accountStatus == AccountStatus.Good) {
+				&& _savedAccountStatusArgs.accountStatus == AccountStatus.Good) {
 				// Turn off the _getLayoutFromServerFailed flag here, for other call locations, such as when
 				// the login info is bad, the request will be made again with the correct criteria
 				_getLayoutFromServerFailed = false;
@@ -595,7 +594,7 @@ namespace EldeLio
 		/// </summary>
 		private void openLoginWindow(bool badCredentials, string errorMessage = "") {
 			LoginWindow loginWindow = new LoginWindow(_connectionMaster, _userConfigSettings, _appConfig, badCredentials, errorMessage);
-			loginWindow.ShowDialog((IWin32Window)this);
+			loginWindow.ShowDialog(this);
 			_badCredentials = loginWindow.BadCredentials;
 			_errorMessage = loginWindow.ErrorMessage;
 			while (_badCredentials) {
@@ -610,7 +609,7 @@ namespace EldeLio
 				// Keep opening the login window with the error message until !badCredentials
 				loginWindow.BadCredentials = true;
 				loginWindow.ErrorMessage = _errorMessage;
-				loginWindow.ShowDialog((IWin32Window)this);
+				loginWindow.ShowDialog(this);
 				_badCredentials = loginWindow.BadCredentials;
 				_errorMessage = loginWindow.ErrorMessage;
 			}
@@ -619,7 +618,7 @@ namespace EldeLio
 
 		private void RefreshAccountStatus() {
 			if (_savedAccountStatusArgs != null) {
-				SetAccountStatusReal((AccountStatusArgs)_savedAccountStatusArgs);
+				SetAccountStatusReal(_savedAccountStatusArgs);
 			}
 		}
 	}

@@ -24,11 +24,9 @@ namespace EldeLio
             // thread.
             this.BeginInvoke(new System.Windows.Forms.MethodInvoker(() =>
             {
-                List<CyleNia.EldeLioGUI.GuiEnvironment.IndicesData> indicesData = new List<CyleNia.EldeLioGUI.GuiEnvironment.IndicesData>();
-
                 // Panels are created in ascending Order and added to the menu strip in that
                 // sequence.
-                indicesData = data.OrderBy(x => x.Order).ToList();
+                List<CyleNia.EldeLioGUI.GuiEnvironment.IndicesData> indicesData = data.OrderBy(x => x.Order).ToList();
 
                 // setup import indexes
                 foreach (CyleNia.EldeLioGUI.GuiEnvironment.IndicesData index in indicesData.ToList())

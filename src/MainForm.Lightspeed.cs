@@ -244,8 +244,6 @@ namespace EldeLio
 
             bool fullLogin = false;
 
-            string fromTimerValue = fromTimer.ToString();
-
             try
             {
 
@@ -253,7 +251,7 @@ namespace EldeLio
 
                 string postData = "access_token=" + oauth.Token +
                                   "&access_token_secret=" + oauth.TokenSecret +
-                                  "&from_timer=" + fromTimerValue;
+                                  "&from_timer=" + fromTimer;
 
                 byte[] postDataBytes = System.Text.Encoding.ASCII.GetBytes(postData);
 

@@ -67,8 +67,6 @@ namespace EldeLio
         {
             try
             {
-                var major = Environment.OSVersion.Version.Major.ToString();
-                var minor = Environment.OSVersion.Version.Minor.ToString();
                 var OSVersion = Environment.OSVersion.Version.ToString();
                 var is64bitOS = Environment.Is64BitOperatingSystem ? "1" : "0";
                 var is64bitProcess = Environment.Is64BitProcess ? "1" : "0";
@@ -766,25 +764,25 @@ namespace EldeLio
                 availableMem /= 1024;
                 availableMem /= 1024;
                 availableMem /= 1024;
-                psb.AppendFormat("\t Available Physical Memory (GB):  " + availableMem.ToString("#.###").ToString() + Environment.NewLine);
+                psb.AppendFormat("\t Available Physical Memory (GB):  " + availableMem.ToString("#.###") + Environment.NewLine);
 
                 decimal totalMem = ci.TotalPhysicalMemory;
                 totalMem /= 1024;
                 totalMem /= 1024;
                 totalMem /= 1024;
-                psb.AppendFormat("\t Total Physical Memory (GB):  " + totalMem.ToString("#.###").ToString() + Environment.NewLine);
+                psb.AppendFormat("\t Total Physical Memory (GB):  " + totalMem.ToString("#.###") + Environment.NewLine);
 
                 decimal availvirtMem = ci.AvailableVirtualMemory;
                 availvirtMem /= 1024;
                 availvirtMem /= 1024;
                 availvirtMem /= 1024;
-                psb.AppendFormat("\t Available Virtual Memory (GB):  " + availvirtMem.ToString("#.###").ToString() + Environment.NewLine);
+                psb.AppendFormat("\t Available Virtual Memory (GB):  " + availvirtMem.ToString("#.###") + Environment.NewLine);
 
                 decimal totalvirtMem = ci.TotalVirtualMemory;
                 totalvirtMem /= 1024;
                 totalvirtMem /= 1024;
                 totalvirtMem /= 1024;
-                psb.AppendFormat("\t Total Virtual Memory (GB):  " + totalvirtMem.ToString("#.###").ToString() + Environment.NewLine);                
+                psb.AppendFormat("\t Total Virtual Memory (GB):  " + totalvirtMem.ToString("#.###") + Environment.NewLine);                
 
                 // The current culture is recorded because it changes how dates and numbers are
                 // parsed and shown.

@@ -149,8 +149,7 @@ namespace EldeLio
         {
             // Create the shortcut
             WshShellClass wshShell = new WshShellClass();
-            string shortCutLinkFilePath = shortcutFileName;
-            IWshRuntimeLibrary.IWshShortcut shortcut = (IWshRuntimeLibrary.IWshShortcut)wshShell.CreateShortcut(shortCutLinkFilePath);
+            IWshRuntimeLibrary.IWshShortcut shortcut = (IWshRuntimeLibrary.IWshShortcut)wshShell.CreateShortcut(shortcutFileName);
             // The file or directory for which you're creating the shortcut
             shortcut.TargetPath = shortcutTargetPath;
             shortcut.Description = shortcutDescription;

@@ -445,10 +445,8 @@ namespace EldeLio {
             }
             else
             {
-                bool isDockPanelForm = false;
-
                 // This needs to be done in XML namespace.
-                isDockPanelForm = LayoutManager.Instance().ContainsDockPanelForm(doc.DocumentElement);
+                bool isDockPanelForm = LayoutManager.Instance().ContainsDockPanelForm(doc.DocumentElement);
 
                 if (isDockPanelForm)
                 {   // restore needs correct focus to restore this panel correctly
@@ -579,13 +577,8 @@ namespace EldeLio {
                     }
                     else
                     {
-                        CyleNia.EldeLioData.Interfaces.IConnectionMaster connectionMaster = _connectionMaster;
-                        string strConfig = strDefaultConfig;
-                        TopListSortType? initialSortType2 = initialSortType;
-                        string initialSortOnColumnWireName2 = initialSortOnColumnWireName;
-                        string initialBasedOnColumnWireName2 = initialBasedOnColumnWireName;
-                        var form = new CyleNia.EldeLioGUI.RealTimeStockRace.RealTimeStockRaceForm(connectionMaster, strConfig, null, null, null,
-                            initialSortType2, initialSortOnColumnWireName2, initialBasedOnColumnWireName2);
+                        var form = new CyleNia.EldeLioGUI.RealTimeStockRace.RealTimeStockRaceForm(_connectionMaster, strDefaultConfig, null, null, null,
+                            initialSortType, initialSortOnColumnWireName, initialBasedOnColumnWireName);
 
                         GuiEnvironment.SetWindowOpeningPosition(form, parentForm);
                         form.Show();
@@ -624,15 +617,10 @@ namespace EldeLio {
                 }
                 else
                 {
-                    CyleNia.EldeLioData.Interfaces.IConnectionMaster connectionMaster = _connectionMaster;
-                    string strConfig = strDefaultConfig;
-                    TopListSortType? initialSortType2 = initialSortType;
-                    string initialSortOnColumnWireName2 = initialSortOnColumnWireName;
-                    string initialBasedOnColumnWireName2 = initialBasedOnColumnWireName;
                     // Without a default file, the window is built directly from the config and
                     // sort arguments and positioned against parentForm.
-                    var form = new CyleNia.EldeLioGUI.RealTimeStockRace.RealTimeStockRaceForm(connectionMaster, strConfig, null, null, null,
-                        initialSortType2, initialSortOnColumnWireName2, initialBasedOnColumnWireName2);
+                    var form = new CyleNia.EldeLioGUI.RealTimeStockRace.RealTimeStockRaceForm(_connectionMaster, strDefaultConfig, null, null, null,
+                        initialSortType, initialSortOnColumnWireName, initialBasedOnColumnWireName);
 
                     GuiEnvironment.SetWindowOpeningPosition(form, parentForm);
                     form.Show();

@@ -110,7 +110,7 @@ namespace EldeLio
                             var appCustomXmlNode = XmlHelper.Node(xmlDocument, 0);
                             if (appCustomXmlNode != null)
                             {
-                                _appConfig.Add(XmlHelper.Node(xmlDocument, 0));
+                                _appConfig.Add(appCustomXmlNode);
                             }
                         }
                     }
@@ -210,8 +210,8 @@ namespace EldeLio
                         XmlNode configXmlNode = XmlHelper.Node(xmlConfig, 0);
                         if (configXmlNode != null)
                         {
-                            _appConfig.Add(XmlHelper.Node(xmlConfig, 0));
-                            _customSettings = XmlHelper.Node(xmlConfig, 0);
+                            _appConfig.Add(configXmlNode);
+                            _customSettings = configXmlNode;
                         }
                     }
                     catch
@@ -364,12 +364,12 @@ namespace EldeLio
                     accountStatusToolStripMenuItem.Text = XmlHelper.PropertyForCulture(XmlHelper.Node(XmlHelper.Node(XmlHelper.Node(_appConfig, "ACCOUNT_MENU"), "PHRASES"), "STATUS_NOT_CONNECTED"), "TEXT", "***");
                     accountStatusToolStripMenuItem.ForeColor = Color.Red;
                     this.accountExpirationToolStripMenuItem.Visible = false;
-                ((Control)tickPanel).Dock = System.Windows.Forms.DockStyle.None;
-                ((Control)tickPanel).Anchor = System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Left | System.Windows.Forms.AnchorStyles.Right;
-                ((Control)tickPanel).Margin = new System.Windows.Forms.Padding(0, 0, 0, 0);
-                // tickPanel is used through Control casts, so it is added to cell (0,0) of the
-                // table layout by hand and stretched by its anchors.
-                tableLayoutPanel1.Controls.Add((Control)tickPanel, 0, 0);
+                tickPanel.Dock = System.Windows.Forms.DockStyle.None;
+                tickPanel.Anchor = System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Left | System.Windows.Forms.AnchorStyles.Right;
+                tickPanel.Margin = new System.Windows.Forms.Padding(0, 0, 0, 0);
+                // tickPanel is added to cell (0,0) of the table layout by hand and stretched by its
+                // anchors.
+                tableLayoutPanel1.Controls.Add(tickPanel, 0, 0);
 
                     // Always false at this point, because the colour was just set to red. The
                     // panel starts in the bad-status state until an account update arrives.
@@ -444,7 +444,7 @@ namespace EldeLio
                     // The connection is wired in only after the login setup, so the panel attaches
                     // to the connection as configured by that step.
                     tickPanel.InitializeConnection(_connectionMaster);
-                    ((Control)tickPanel).MouseDoubleClick += tickPanel_MouseDoubleClick;
+                    tickPanel.MouseDoubleClick += tickPanel_MouseDoubleClick;
                     tickPanel.setLightSpeedStatus(_lightSpeedEnabled);
                     SetAiPositionSizingSettings();
                     SetMMPositionSizingSettings();

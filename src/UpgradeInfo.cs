@@ -79,7 +79,7 @@ namespace EldeLio
         /// </summary>
         private void VersionResponse(byte[] body, object clientId)
         {
-            XmlNode node = (XmlNode)(XmlHelper.Get(body).Node(0).Node("UPGRADE_INFO"));
+            XmlNode node = XmlHelper.Get(body).Node(0).Node("UPGRADE_INFO");
             if (node != null)
                 _control.BeginInvokeIfRequired(() => VersionResponse(node));
         }
@@ -107,7 +107,7 @@ namespace EldeLio
                 return;
             BetaState = GetState(node, "BETA_VERSION");
             ProductionState = GetState(node, "PRODUCTION_VERSION");
-            UpgradeUrl = node.Property("ACTION", (string)null);
+            UpgradeUrl = node.Property("ACTION", null);
             // Raised on the control's thread after all three properties are set, so handlers see a
             // consistent result.
             NewInfoAvailable?.Invoke();
