@@ -20,7 +20,7 @@ namespace EldeLio
     public partial class MainForm
     {
         /// <summary>
-        /// Unused in the code shown here; a TimeSpan of 8 hours, 0 minutes and 0 seconds.
+        /// Age of the last good general-info reply after which a ping asks for it again: 8 hours.
         /// </summary>
         private static readonly TimeSpan MAX_GENERAL_INFO_AGE = new TimeSpan(8, 0, 0);
 

@@ -571,7 +571,7 @@ namespace EldeLio
             var openForm = Application.OpenForms?.OfType<ContactSupportForm>()?.FirstOrDefault();
             if (openForm != null)
             {
-                GuiEnvironment.ShowWindow(openForm.Handle, 9); //SW_RESTORE
+                GuiEnvironment.ShowWindow(openForm.Handle, NativeMethods.SW_RESTORE);
                 openForm.Focus();
                 return;
             }

@@ -160,10 +160,10 @@ namespace EldeLio
             if (_sendManager != null)
             {
                 SupportUploadLogger.Log("MainForm.RequestGlobalSettings — requesting global settings from server...");
-                object[] _globalSettingsReq = { "command", "perms_command", "subcommand", "get_eldelio_settings", "show_errors", 0 };
+                object[] globalSettingsRequest = { "command", "perms_command", "subcommand", "get_eldelio_settings", "show_errors", 0 };
 
                 _globalSettingsRequestCancelToken = new TalkWithServer.CancelToken();
-                _globalSettingsMessage = TalkWithServer.CreateMessage(_globalSettingsReq);
+                _globalSettingsMessage = TalkWithServer.CreateMessage(globalSettingsRequest);
                 _sendManager.SendMessage(_globalSettingsMessage, new TalkWithServer.Response(GetGlobalSettingsResponse), cancelToken: _globalSettingsRequestCancelToken);
                 // This is cleared on every send. Only a non-null response sets it back to true.
                 _receivedGlobalSettings = false;
@@ -339,16 +339,16 @@ namespace EldeLio
             // is set, otherwise a double click.
             if (GuiEnvironment.IntegrationSupportSingleClick)
             {
-                string symblForChart = GetSymbolFromSender(sender);
-                SendToExternalLinking(symblForChart);
+                string symbol = GetSymbolFromSender(sender);
+                SendToExternalLinking(symbol);
             }
         }
         private void IndexPanel_DoubleClick(object sender, MouseEventArgs e)
         {
             if (!GuiEnvironment.IntegrationSupportSingleClick)
             {
-                string symblForChart = GetSymbolFromSender(sender);
-                SendToExternalLinking(symblForChart);
+                string symbol = GetSymbolFromSender(sender);
+                SendToExternalLinking(symbol);
             }
         }
         private string GetSymbolFromSender(object sender)
@@ -369,13 +369,13 @@ namespace EldeLio
             return symbol;
         }
 
-        private void SendToExternalLinking(string symbl)
+        private void SendToExternalLinking(string symbol)
         {
             // Sending is queued on the UI thread, so the click handler returns before the
             // connector runs.
             this.BeginInvoke(new System.Windows.Forms.MethodInvoker(() =>
             {
-                GuiEnvironment.sendSymbolToExternalConnector(symbl);
+                GuiEnvironment.sendSymbolToExternalConnector(symbol);
             }));
         }
 
@@ -603,11 +603,11 @@ namespace EldeLio
             }
 
             _holidayTimer = new System.Windows.Forms.Timer();
-            var msUntilMidnight = GuiEnvironment.GetSecondsUntilMidnight();
+            var secondsUntilMidnight = GuiEnvironment.GetSecondsUntilMidnight();
             // The helper returns seconds, and they are converted to milliseconds. For example,
             // 3600 s becomes 3600000 ms. The tick calls GetHolidays, which re-arms the timer for
             // the following midnight, so holidays refresh daily.
-            _holidayTimer.Interval = msUntilMidnight * 1000;
+            _holidayTimer.Interval = secondsUntilMidnight * 1000;
             _holidayTimer.Tick += new EventHandler(_holidayTimer_Tick);
             _holidayTimer.Start();
         }
@@ -647,17 +647,17 @@ namespace EldeLio
                     // compare the layout, if it has changed create a backup file
                     var currentLayout = _layoutManager.SaveAll();
 
-                    XmlDocument _docSnapshot = new XmlDocument();
+                    XmlDocument docSnapshot = new XmlDocument();
                     // With no snapshot yet, the comparison runs against an empty document. The
                     // first check after start therefore always differs and writes a backup.
                     if (_layoutSnapshot != "")
                     {
-                        _docSnapshot.LoadXml(_layoutSnapshot);
+                        docSnapshot.LoadXml(_layoutSnapshot);
                     }
 
                     // A backup is written only when the layout differs from the last snapshot,
                     // ignoring node order. An unchanged layout writes nothing.
-                    if (!XMLComparer.NodesAreEqualNoOrder(_docSnapshot, currentLayout))
+                    if (!XMLComparer.NodesAreEqualNoOrder(docSnapshot, currentLayout))
                     {
                         _layoutSnapshot = currentLayout.OuterXml;
                         _layoutManager.SaveAll(backupFile);

@@ -309,15 +309,15 @@ namespace EldeLio
 
                                 maxFilesToSend = 2;
                                 // An empty prefix takes every file in Backups, newest first, up to 2.
-                                var designFileNames = GetMostRecentFileListFromFolder("Backups", "");
+                                var backupFileNames = GetMostRecentFileListFromFolder("Backups", "");
                                 filesSentCounter = 0;
-                                foreach (var designFileName in designFileNames)
+                                foreach (var backupFileName in backupFileNames)
                                 {
                                     if (filesSentCounter >= maxFilesToSend)
                                     {
                                         break;
                                     }
-                                    tryAdd(designFileName);
+                                    tryAdd(backupFileName);
                                     filesSentCounter += 1;
                                 }
 
@@ -336,33 +336,33 @@ namespace EldeLio
                                     filesSentCounter += 1;
                                 }
 
-                                var nameModel = GetDataDirectory() + "\\";
+                                var dataDirectoryPath = GetDataDirectory() + "\\";
 
-                                tryAdd(nameModel + _defaultFileName);
-                                tryAdd(nameModel + _shutdownFileName);
-                                tryAdd(nameModel + _exceptionFileName);
-                                tryAdd(nameModel + _exceptionLogFileName);
-                                tryAdd(nameModel + _multiFileName);
-                                tryAdd(nameModel + _alertFileName);
-                                tryAdd(nameModel + _topListFileName);
-                                tryAdd(nameModel + _singleStockFileName);
-                                tryAdd(nameModel + _compareCountFileName);
-                                tryAdd(nameModel + _chartFileName);
-                                tryAdd(nameModel + "DEFAULT_AIGRID.WTI");
-                                tryAdd(nameModel + "DEFAULT_BROKERAGEPLUS.WTI");
-                                tryAdd(nameModel + "DEFAULT_BPLUS_ORDERS.bti");
-                                tryAdd(nameModel + "DEFAULT_BPLUS_ACCOUNTS.bti");
-                                tryAdd(nameModel + "DEFAULT_BPLUS_MESSAGES.bti");
-                                tryAdd(nameModel + "DEFAULT_BPLUS_POSITIONS.bti");
-                                tryAdd(nameModel + "DEFAULT_BPLUS_SUMMARY.bti");
-                                tryAdd(nameModel + "DEFAULT_BPLUS_STRATEGIES.bti");
-                                tryAdd(nameModel + "DEFAULT_BPLUS_EXECUTIONS.bti");
-                                tryAdd(nameModel + "DEFAULT_BPLUS_HOLLY.bti");
-                                tryAdd(nameModel + "DEFAULT_STRATEGY_TRADES_CLOSED.WTI");
-                                tryAdd(nameModel + "DEFAULT_STRATEGY_TRADES_OPEN.WTI");
-                                tryAdd(nameModel + "DEFAULT_BPLUS_STRATEGY.tistrat");
+                                tryAdd(dataDirectoryPath + _defaultFileName);
+                                tryAdd(dataDirectoryPath + _shutdownFileName);
+                                tryAdd(dataDirectoryPath + _exceptionFileName);
+                                tryAdd(dataDirectoryPath + _exceptionLogFileName);
+                                tryAdd(dataDirectoryPath + _multiFileName);
+                                tryAdd(dataDirectoryPath + _alertFileName);
+                                tryAdd(dataDirectoryPath + _topListFileName);
+                                tryAdd(dataDirectoryPath + _singleStockFileName);
+                                tryAdd(dataDirectoryPath + _compareCountFileName);
+                                tryAdd(dataDirectoryPath + _chartFileName);
+                                tryAdd(dataDirectoryPath + "DEFAULT_AIGRID.WTI");
+                                tryAdd(dataDirectoryPath + "DEFAULT_BROKERAGEPLUS.WTI");
+                                tryAdd(dataDirectoryPath + "DEFAULT_BPLUS_ORDERS.bti");
+                                tryAdd(dataDirectoryPath + "DEFAULT_BPLUS_ACCOUNTS.bti");
+                                tryAdd(dataDirectoryPath + "DEFAULT_BPLUS_MESSAGES.bti");
+                                tryAdd(dataDirectoryPath + "DEFAULT_BPLUS_POSITIONS.bti");
+                                tryAdd(dataDirectoryPath + "DEFAULT_BPLUS_SUMMARY.bti");
+                                tryAdd(dataDirectoryPath + "DEFAULT_BPLUS_STRATEGIES.bti");
+                                tryAdd(dataDirectoryPath + "DEFAULT_BPLUS_EXECUTIONS.bti");
+                                tryAdd(dataDirectoryPath + "DEFAULT_BPLUS_HOLLY.bti");
+                                tryAdd(dataDirectoryPath + "DEFAULT_STRATEGY_TRADES_CLOSED.WTI");
+                                tryAdd(dataDirectoryPath + "DEFAULT_STRATEGY_TRADES_OPEN.WTI");
+                                tryAdd(dataDirectoryPath + "DEFAULT_BPLUS_STRATEGY.tistrat");
 
-                                tryAdd(nameModel + "Custom4.xml");
+                                tryAdd(dataDirectoryPath + "Custom4.xml");
                                 tryAdd(fileLocationPath + "SystemInformation.txt");
                                 tryAdd(fileLocationPath + "InstallationFiles.txt");
 
@@ -822,16 +822,16 @@ namespace EldeLio
             return psb.ToString();
         }
 
-        // Uses strIn from WMI (https://msdn.microsoft.com/en-us/library/aa394597(v=vs.85).aspx)
-        private string GetDeviceInformation(string stringIn)
+        // className names a WMI class (https://msdn.microsoft.com/en-us/library/aa394597(v=vs.85).aspx)
+        private string GetDeviceInformation(string className)
         {
             StringBuilder psb = new StringBuilder(string.Empty);
-            psb.AppendLine(stringIn + ":");
+            psb.AppendLine(className + ":");
             // The property names come from the class definition and each is read from every
             // instance. A property that fails to read is skipped instead of ending the list.
-            ManagementClass processor = new ManagementClass(stringIn);
-            ManagementObjectCollection instances = processor.GetInstances();
-            PropertyDataCollection properties = processor.Properties;
+            ManagementClass managementClass = new ManagementClass(className);
+            ManagementObjectCollection instances = managementClass.GetInstances();
+            PropertyDataCollection properties = managementClass.Properties;
             foreach (ManagementObject instance in instances)
             {
                 foreach (PropertyData property in properties)

@@ -406,14 +406,14 @@ namespace EldeLio
                         SupportUploadLogger.Log($"MainForm.MainForm — calling LoginWindow.AutoLogin (loginWithStatus={loginWithStatus})...");
                         // AutoLogin returns true when it started a login from the saved
                         // credentials.
-                        bool _notAutoLogging = !LoginWindow.AutoLogin(_connectionMaster, _userConfigSettings);
+                        bool notAutoLogging = !LoginWindow.AutoLogin(_connectionMaster, _userConfigSettings);
                         ConfigWindow.PreloadImages(_connectionMaster);
 
 
                         // The login window opens only for ELDELIO logins that could not auto-login.
                         // A successful ELDELIO auto-login just records the username for the
                         // marketing query string.
-                        if (_notAutoLogging && loginWithStatus == Logins.ELDELIO)
+                        if (notAutoLogging && loginWithStatus == Logins.ELDELIO)
                         {
                             SupportUploadLogger.Log("MainForm.MainForm — calling openLoginWindow() ...");
                             openLoginWindow(_badCredentials);

@@ -90,12 +90,12 @@ namespace EldeLio
         /// </summary>
         private State GetState(XmlNode node, string name)
         {
-            long beta = node.Property(name, 0L);
-            if (beta <= 0)
+            long remoteVersion = node.Property(name, 0L);
+            if (remoteVersion <= 0)
                 return State.Unknown;
-            if (beta > _currentVersion)
+            if (remoteVersion > _currentVersion)
                 return State.NeedUpgrade;
-            if (beta == _currentVersion)
+            if (remoteVersion == _currentVersion)
                 return State.UpToDate;
             return State.Ahead;
         }
