@@ -62,19 +62,19 @@ namespace EldeLio
 
         void CreateFolderShortcuts()
         {
-            string appData = "";
+            string personalFolder = "";
             string appDataRoaming = "";
             string commonData = "";
 
             try
             {
-                appData = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
+                personalFolder = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
                 appDataRoaming = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
                 commonData = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
             }
             catch { }
 
-            string fromFilesPath = appData + "\\" + _appNameInternal;
+            string fromFilesPath = personalFolder + "\\" + _appNameInternal;
 
             string defaultFilesName = XmlHelper.PropertyForCulture(XmlHelper.Node(XmlHelper.Node(_appConfig, "PHRASES"), "DEFAULT_FILES_SHORTCUT"), "TEXT", "***");
 

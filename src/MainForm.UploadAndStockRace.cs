@@ -38,8 +38,6 @@ namespace EldeLio {
     using CyleNia.EldeLioGUI.AIAssistant;
     using CyleNia.EldeLioGUI.FormulaEditor;
     using CyleNia.EldeLioGUI.RealTimeStockRace;
-    using CyleNia.EldeLioGUI.UserNotifications;
-    using CyleNia.EldeLioSpeechManager;
     using CyleNia.XML;
 
     public partial class MainForm : System.Windows.Forms.Form, ICultureListener, IFont, IMainProgram, ISnapToGrid, IDemoMode
@@ -652,11 +650,11 @@ namespace EldeLio {
             {
                 // Disposed assistant windows still listed in OpenForms do not count as open.
                 var alreadyOpen = Application.OpenForms.OfType<AIAssistantForm>().Any(x => !x.IsDisposed);
-                bool ShouldAutoLaunch = AiAssistantAutoLaunchPolicy.ShouldAutoLaunch(GuiEnvironment.UserId, _userConfigSettings.LaunchAiAssistantOnStart, alreadyOpen);
-                bool OpenCountDownScreen = System.IO.File.Exists(GuiEnvironment.DefaultLayoutFile??"");        
-                SupportUploadLogger.Log($"MainForm.AutoLaunchAiAssistant — launch {ShouldAutoLaunch} (userId {GuiEnvironment.UserId}, launchOnStart {_userConfigSettings.LaunchAiAssistantOnStart}, alreadyOpen {alreadyOpen}, localDefaultLayout {OpenCountDownScreen})");
+                bool shouldAutoLaunch = AiAssistantAutoLaunchPolicy.ShouldAutoLaunch(GuiEnvironment.UserId, _userConfigSettings.LaunchAiAssistantOnStart, alreadyOpen);
+                bool localDefaultLayoutExists = System.IO.File.Exists(GuiEnvironment.DefaultLayoutFile??"");        
+                SupportUploadLogger.Log($"MainForm.AutoLaunchAiAssistant — launch {shouldAutoLaunch} (userId {GuiEnvironment.UserId}, launchOnStart {_userConfigSettings.LaunchAiAssistantOnStart}, alreadyOpen {alreadyOpen}, localDefaultLayout {localDefaultLayoutExists})");
 
-                if (!ShouldAutoLaunch)
+                if (!shouldAutoLaunch)
                     return;
 
                 AIAssistantForm form = new AIAssistantForm(AIHelpType.CyleNiaTrade);
