@@ -69,19 +69,19 @@ namespace EldeLio
         [STAThread]
         static void Main()
         {
-            bool IsNormal = true;
-            string[] cl = Environment.GetCommandLineArgs();
+            bool checkSingleInstance = true;
+            string[] args = Environment.GetCommandLineArgs();
             // Any argument containing SKIP_INSTANCE_CHECK, even as part of a longer word, turns
             // off the single-instance check; the first argument is the program path and is matched
             // too.
-            if (cl.Length != 0)
+            if (args.Length != 0)
             {
-                List<string> xl = cl.Where(x => x.Contains("SKIP_INSTANCE_CHECK")).ToList();
-                if (xl.Count > 0)
-                    IsNormal = false;
+                List<string> skipArgs = args.Where(x => x.Contains("SKIP_INSTANCE_CHECK")).ToList();
+                if (skipArgs.Count > 0)
+                    checkSingleInstance = false;
             }
 
-            if (IsNormal == true)
+            if (checkSingleInstance == true)
             {
                 // If the mutex cannot be created or opened, the exception is swallowed and startup
                 // goes on as though this were the only copy.
