@@ -17,7 +17,6 @@ using CyleNia.EldeLioGUI.FormulaEditor;
 using CyleNia.EldeLioGUI.LimitAlerts;
 using CyleNia.XML;
 using File = System.IO.File;
-using MenuItem = System.Windows.Forms.ToolStripMenuItem;
 
 
 #pragma warning disable 0252
@@ -324,7 +323,7 @@ namespace EldeLio
         _mainDockPanelTitle);
 
       //Make the hyperlinks
-      MenuItem hyperlink = null;
+      ToolStripMenuItem hyperlink = null;
       List<ToolStripMenuItem> dynamicItems = new List<ToolStripMenuItem>();
       foreach (var hyper in XmlHelper.Enum(XmlHelper.Node(_appConfig, "HELP_MENU")))
       {
@@ -332,7 +331,7 @@ namespace EldeLio
         // therefore never leave an orphan item in the menu.
         if (hyperlink == null)
         {
-          hyperlink = new MenuItem();
+          hyperlink = new ToolStripMenuItem();
         }
         if (hyperlink.MakeHyperlink(hyper))
         {

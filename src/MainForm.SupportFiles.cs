@@ -384,7 +384,7 @@ namespace EldeLio
                             // when present.
                             supportUploadEndpoint = XmlHelper.Property(XmlHelper.Node(XmlHelper.Node(GuiEnvironment.GlobalSettings, "SUPPORT_UPLOAD"), "SUPPORT_UPLOAD_ENDPOINT"), "TEXT", supportUploadEndpoint);
 
-                            string email = _connectionMaster.LoginManager.Username;
+                            string username = _connectionMaster.LoginManager.Username;
                             string secretKey = "SUPPORT_UPLOAD_SECRET";
 
                             // The archive stays open for the whole upload because the stream is read
@@ -404,7 +404,7 @@ namespace EldeLio
                                 var values = new NameValueCollection
                                 {
                                     {"secret", secretKey},
-                                    {"username", email}
+                                    {"username", username}
                                 };
 
                                 var response = UploadFiles(supportUploadEndpoint, files, values);

@@ -468,18 +468,18 @@ namespace EldeLio
 
                 if (c.DialogResult == DialogResult.OK)
                 {
-                    CompareCount ts = new CompareCount(_connectionMaster);
+                    CompareCount compareCount = new CompareCount(_connectionMaster);
                     // When no layout file was found, xmlNode is null and is passed to Restore as
                     // it is.
-                    ts.Restore(XmlHelper.Node(xmlNode, @"WINDOW"), false, false, GuiEnvironment.openInDockWindow,
+                    compareCount.Restore(XmlHelper.Node(xmlNode, @"WINDOW"), false, false, GuiEnvironment.openInDockWindow,
                          _mainDockPanelName, _mainDockPanelTitle, "");
                     // The settings edited in the dialog are applied after Restore so they replace
                     // whatever the layout file held.
-                    ts.Settings = settings;
-                    ts.UpdateChartDisplay();
-                    ts.Show();
+                    compareCount.Settings = settings;
+                    compareCount.UpdateChartDisplay();
+                    compareCount.Show();
 
-                    GuiEnvironment.SetWindowOpeningPosition(ts, null);
+                    GuiEnvironment.SetWindowOpeningPosition(compareCount, null);
                 }
             }
         }
@@ -553,13 +553,13 @@ namespace EldeLio
             }
 
             var url = XmlHelper.Property(XmlHelper.Node(XmlHelper.Node(XmlHelper.Node(_appConfig,"NEW_MENU"),"PHRASES"), "WELCOME_SCREEN"), "TEXT", @"https://www.vendor.example");
-            var x = XmlHelper.Property(XmlHelper.Node(XmlHelper.Node(XmlHelper.Node(_appConfig,"NEW_MENU"),"PHRASES"), "WELCOME_SCREEN"), "WIDTH", 150);
-            var y = XmlHelper.Property(XmlHelper.Node(XmlHelper.Node(XmlHelper.Node(_appConfig,"NEW_MENU"),"PHRASES"), "WELCOME_SCREEN"), "HEIGHT", 600);
+            var width = XmlHelper.Property(XmlHelper.Node(XmlHelper.Node(XmlHelper.Node(_appConfig,"NEW_MENU"),"PHRASES"), "WELCOME_SCREEN"), "WIDTH", 150);
+            var height = XmlHelper.Property(XmlHelper.Node(XmlHelper.Node(XmlHelper.Node(_appConfig,"NEW_MENU"),"PHRASES"), "WELCOME_SCREEN"), "HEIGHT", 600);
 
-            WelcomeScreen v = new WelcomeScreen(true,url) { Text = XmlHelper.Property(XmlHelper.Node(XmlHelper.Node(XmlHelper.Node(_appConfig,"NEW_MENU"),"PHRASES"), "WELCOME_SCREEN"), "TITLE", @"Welcome Screen"), Size = new Size(x,y) };
-            v.Show();
+            WelcomeScreen welcomeScreen = new WelcomeScreen(true,url) { Text = XmlHelper.Property(XmlHelper.Node(XmlHelper.Node(XmlHelper.Node(_appConfig,"NEW_MENU"),"PHRASES"), "WELCOME_SCREEN"), "TITLE", @"Welcome Screen"), Size = new Size(width,height) };
+            welcomeScreen.Show();
 
-            GuiEnvironment.SetWindowOpeningPosition(v, this);
+            GuiEnvironment.SetWindowOpeningPosition(welcomeScreen, this);
         }
 
         private void channelBarToolStripMenuItem_Click(object sender, EventArgs e)
@@ -592,24 +592,24 @@ namespace EldeLio
                       "&cache=" + DateTime.Now.Ticks;
             }
 
-            var x = XmlHelper.Property(XmlHelper.Node(XmlHelper.Node(XmlHelper.Node(_appConfig,"NEW_MENU"),"PHRASES"), "CHANNEL_BAR"), "WIDTH", 180);
-            var y = XmlHelper.Property(XmlHelper.Node(XmlHelper.Node(XmlHelper.Node(_appConfig,"NEW_MENU"),"PHRASES"), "CHANNEL_BAR"), "HEIGHT", 600);
+            var width = XmlHelper.Property(XmlHelper.Node(XmlHelper.Node(XmlHelper.Node(_appConfig,"NEW_MENU"),"PHRASES"), "CHANNEL_BAR"), "WIDTH", 180);
+            var height = XmlHelper.Property(XmlHelper.Node(XmlHelper.Node(XmlHelper.Node(_appConfig,"NEW_MENU"),"PHRASES"), "CHANNEL_BAR"), "HEIGHT", 600);
 
             // On Windows 10 the configured size is enlarged by the layout-fix amounts, e.g. 180
             // wide plus WIDTH_INCREASE.
             if (GuiEnvironment.RunningWin10)
             {
-                x += GuiEnvironment.WIDTH_INCREASE;
-                y += GuiEnvironment.HEIGHT_INCREASE;
+                width += GuiEnvironment.WIDTH_INCREASE;
+                height += GuiEnvironment.HEIGHT_INCREASE;
             }
             
-            ChannelBarForm v = new ChannelBarForm(true, url) { Text = XmlHelper.Property(XmlHelper.Node(XmlHelper.Node(XmlHelper.Node( _appConfig ,"NEW_MENU"),"PHRASES"), "CHANNEL_BAR"), "TITLE", @"Channel Bar"), Size = new Size(x,y), DockPanelMode = _dockPanelMode, Docked = false };
+            ChannelBarForm channelBar = new ChannelBarForm(true, url) { Text = XmlHelper.Property(XmlHelper.Node(XmlHelper.Node(XmlHelper.Node( _appConfig ,"NEW_MENU"),"PHRASES"), "CHANNEL_BAR"), "TITLE", @"Channel Bar"), Size = new Size(width,height), DockPanelMode = _dockPanelMode, Docked = false };
             
             // The position is set before Show, while the welcome screen above positions after
             // Show.
-            GuiEnvironment.SetWindowOpeningPosition(v, this);
+            GuiEnvironment.SetWindowOpeningPosition(channelBar, this);
 
-            v.Show();
+            channelBar.Show();
         }
 
         private void UpdateSurfingStatus(bool enabled, double percentTillNextSurf)
