@@ -204,6 +204,7 @@ namespace EldeLio.Tests
                     RunOnUiThread(() =>
                     {
                         var mainForm = Start();
+                        var connections = Server.Connections;
                         string[] listed = null;
                         string selected = null;
                         Options(mainForm, form =>
@@ -218,6 +219,8 @@ namespace EldeLio.Tests
                         Assert.Equal("Primary", selected); // in use, though none is saved yet
                         Assert.Equal("Backup", Saved().ConnectionName);
                         Assert.True(usesBackup(mainForm));
+                        // Logged in again through Backup before the next start, or this late login would push the next one out.
+                        Assert.True(PumpUntil(() => Server.Connections == connections + 1 && Field<CyleNia.EldeLioData.ConnectionMaster>(mainForm, "_connectionMaster").LoginManager.AccountStatus == CyleNia.EldeLioData.AccountStatus.Good));
                     });
                     RunOnUiThread(() => Assert.True(usesBackup(Start())));
                 }
