@@ -77,6 +77,11 @@ namespace EldeLio.Tests
                     }
                     finally
                     {
+                        // The program ends here, and its link with it: no late login of it pushes the next run's session out.
+                        foreach (var connectionMaster in GuiEnvironment.ConnectionMasters.Values)
+                        {
+                            connectionMaster.ConnectionBase.ConnectionFactory = null;
+                        }
                         foreach (Form form in new System.Collections.ArrayList(Application.OpenForms))
                         {
                             form.Dispose();
