@@ -219,7 +219,7 @@ namespace EldeLio.Tests
                         Assert.Equal("Primary", selected); // in use, though none is saved yet
                         Assert.Equal("Backup", Saved().ConnectionName);
                         Assert.True(usesBackup(mainForm));
-                        // Logged in again through Backup before the next start, or this late login would push the next one out.
+                        // Used at once: a new connection through Backup, logged in.
                         Assert.True(PumpUntil(() => Server.Connections == connections + 1 && Field<CyleNia.EldeLioData.ConnectionMaster>(mainForm, "_connectionMaster").LoginManager.AccountStatus == CyleNia.EldeLioData.AccountStatus.Good));
                     });
                     RunOnUiThread(() => Assert.True(usesBackup(Start())));
